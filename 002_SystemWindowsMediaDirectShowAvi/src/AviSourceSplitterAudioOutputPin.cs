@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+
+using System.Windows.Media.DirectShow.Filters;
+
+namespace System.Windows.Media.DirectShow.Avi
+{
+    class AviSourceSplitterAudioOutputPin : BaseOutputPin
+    {
+        private AMMediaType[] _mediaTypes;
+        WaveFormatExtensible format;
+        public AviSourceSplitterAudioOutputPin(AviSourceSplitter filter, AMMediaType mediaType)
+            : base(filter)
+        {
+            _mediaTypes = new[] { mediaType };
+        }
+
+        protected override void Connect(IPin receivePin, AMMediaType mediaType)
+        {
+            base.Connect(receivePin, mediaType);
+            // Connecting with a non-wave format throws here, after the base connection has been
+            // made.
+            format = (WaveFormatExtensible)ConnectedMediaType.Format;
+        }
+
+        /// <summary>
+        /// For PCM the media times are byte positions, turned into time by the average byte rate:
+        /// 88200 bytes at 176400 bytes per second is 0.5 s. A zero rate gives infinite times.
+        /// </summary>
+        protected internal override void DeliverAsync(IMediaSample sample)
+        {
+            if (_mediaTypes[0].SubType == MediaSubTypes.PCM)
+            {
+                var start = TimeSpan.FromSeconds((double)sample.StartMediaTime / (double)format.AverageBytesPerSecond);
+                var end = TimeSpan.FromSeconds((double)sample.EndMediaTime / (double)format.AverageBytesPerSecond);
+
+                sample.StartTime = start;
+                sample.EndTime = end;
+
+            }
+            sample.MediaType = _mediaTypes[0];
+            base.DeliverAsync(sample);
+        }
+
+        public override IEnumerable<AMMediaType> MediaTypes
+        {
+            get { return _mediaTypes; }
+        }
+
+        public override string Name
+        {
+            get { return "Audio output"; }
+        }
+    }
+}

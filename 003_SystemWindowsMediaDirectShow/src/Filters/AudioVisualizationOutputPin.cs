@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Threading;
+
+namespace System.Windows.Media.DirectShow.Filters
+{
+    /// <summary>
+    /// Audio visualization output pin. 
+    /// </summary>
+    class AudioVisualizationOutputPin : BaseOutputPin
+    {
+        WaveFormatExtensible format;
+        AMMediaType[] _mediaTypes = new AMMediaType[] { new AMMediaType() { MajorType = MediaMajorTypes.Audio, SubType = MediaSubTypes.PCM } };
+        AudioVisualization filter;
+
+        public AudioVisualizationOutputPin(AudioVisualization filter) : base(filter)
+        {
+            this.filter = filter;
+        }
+
+        public override void ProcessSample(IMediaSample sample)
+        {
+            // The format is taken from the first sample only; later format changes are ignored.
+            if (format == null)
+            {
+                format = sample.MediaType.Format as WaveFormatExtensible;
+            }
+
+            base.ProcessSample(sample);
+        }
+
+        protected internal override void DeliverAsync(IMediaSample sample)
+        {
+            // Byte offsets become seconds: for example, 88200 bytes at 176400 bytes per second
+            // gives 0.5 s. The format must already be set by ProcessSample.
+            TimeSpan start = TimeSpan.FromSeconds((double)sample.StartMediaTime / (double)format.AverageBytesPerSecond);
+            TimeSpan end = TimeSpan.FromSeconds((double)sample.EndMediaTime / (double)format.AverageBytesPerSecond);
+
+            sample.StartTime = start;
+            sample.EndTime = end;
+            sample.MediaType = _mediaTypes[0];
+
+            base.DeliverAsync(sample);
+        }
+
+        public override string Name
+        {
+            get { return "FFT output pin"; }
+        }
+
+        public override IEnumerable<AMMediaType> MediaTypes
+        {
+            get { return _mediaTypes; }
+        }
+    }
+}

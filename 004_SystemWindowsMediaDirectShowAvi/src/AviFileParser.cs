@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Media.DirectShow.Avi;
+
+namespace System.Windows.Media.DirectShow.Avi
+{
+    public class AviFileParser
+    {
+        BinaryReader reader;
+        long? dataPosition;
+        AviPacket lastPacket;
+
+        public AviFileParser(BinaryReader reader)
+        {
+            this.reader = reader;
+        }
+
+        public AviFile Parse()
+        {
+            dataPosition = null;
+            lastPacket = null;
+            FourCC type = (FourCC)reader.ReadInt32();
+            if ((string)type != "RIFF")
+                throw new ArgumentException("Invalid file format");
+
+            int fileChunkSize = reader.ReadInt32();
+            FourCC secondType = (FourCC)reader.ReadInt32();
+
+            if ((string)secondType != "AVI ")
+                throw new ArgumentException("Invalid file format");
+
+            AviFile file = new AviFile();
+
+            bool movieFound = ParseList(file.Lists, false);
+
+            return file;
+        }
+
+        bool ParseList(IList<AviList> aviList, bool skipList)
+        {
+            FourCC type;
+            if (!skipList)
+            {
+                type = (FourCC)reader.ReadInt32();
+                if ((string)type != "LIST")
+                    throw new FormatException("Expecting LIST");
+                aviList.Add(new AviList());
+            }
+
+            int aviHeaderListSize = reader.ReadInt32();
+            long start = reader.BaseStream.Position;
+
+            while (true)
+            {
+                string aviHeaderListType = ((FourCC)reader.ReadInt32()).Value;
+                switch (aviHeaderListType)
+                {
+                    case "hdrl":
+                        AviHeader aviHeader = ParseHdrl();
+                        aviList[aviList.Count - 1].Chunks.Add(new AviChunk { Name = aviHeaderListType, Value = aviHeader });
+                        break;
+                    case "odml":
+                        aviList[aviList.Count - 1].Name = aviHeaderListType;
+                        break;
+                    case "dmlh":
+                        int s = reader.ReadInt32();
+                        int sa = reader.ReadInt32();
+                        SkipBytes(s - 4);
+                        break;
+                    case "strl":
+                        break;
+                    case "LIST":
+                        AviList list = aviList[aviList.Count - 1];
+                        list.Lists.Add(new AviList());
+                        if (ParseList(list.Lists, skipList: true))
+                            return true;
+                        break;
+                    case "ncdt":
+                        FourCC t = (FourCC)reader.ReadInt32();
+                        SkipList();
+                        break;
+                    case "nctg":
+                    case "ncth":
+                    case "ncvw":
+                    case "ncdb":
+                        SkipList();
+                        break;
+                    case "strh":
+                        aviList[aviList.Count - 1].Name = aviHeaderListType;
+                        AviStreamHeader header = reader.FillType<AviStreamHeader>();
+                        aviList[aviList.Count - 1].Chunks.Add(new AviChunk { Name = aviHeaderListType, Value = header });
+                        break;
+                    case "strf":
+                        var format = ParseStreamFormat();
+                        aviList[aviList.Count - 1].Chunks.Add(new AviChunk { Name = aviHeaderListType, Value = format });
+                        break;
+                    case "JUNK":
+                        ProcessJunk();
+                        return false;
+                    case "movi":
+                        aviList[aviList.Count - 1].Name = aviHeaderListType;
+                        dataPosition = reader.BaseStream.Position;
+                        break;
+                    case "strd": // stream data
+                        SkipList();
+                        break;
+                    case "indx": // master index of streams
+                        SkipList();
+                        break;
+                    case "INFO":
+                        FourCC p = (FourCC)reader.ReadInt32();
+                        SkipList();
+                        break;
+                    default:
+                        if (aviHeaderListType.StartsWith("ix"))
+                        {
+                            SkipBytes(reader.ReadInt32());
+                        }
+                        else if (aviHeaderListType.EndsWith("wb") || aviHeaderListType.EndsWith("db") || aviHeaderListType.EndsWith("dc"))
+                        {
+                            dataPosition = reader.BaseStream.Position - 4;
+                            return true;
+                        }
+                        else if (dataPosition.HasValue)
+                        {
+                            return true;
+                        }
+                        else throw new FormatException("Unknown " + aviHeaderListType);
+                        break;
+                }
+            }
+        }
+
+        public AviPacket ReadNextPacket()
+        {
+            if (!dataPosition.HasValue)
+                throw new InvalidOperationException("Cannot read packets. You must parse file before");
+
+            if (lastPacket == null)
+                reader.BaseStream.Seek(dataPosition.Value, SeekOrigin.Begin);
+            else
+                reader.BaseStream.Seek(lastPacket.EndOffset, SeekOrigin.Begin);
+
+            while (true)
+            {
+                string packetHeader = ((FourCC)reader.ReadInt32()).Value;
+                if (packetHeader == "idx1")
+                {
+                    return null;
+                }
+
+                string data = packetHeader.Substring(2);
+                int streamIndex = Convert.ToInt32(packetHeader.Substring(0, 2));
+                switch (data)
+                {
+                    case "wb":
+                        return ProcessStreamData(streamIndex, false);
+                    case "db":
+                        return ProcessStreamData(streamIndex, false);
+                    case "dc":
+                        return ProcessStreamData(streamIndex, true);
+                    default:
+                        throw new FormatException("Unknown packet header" + packetHeader);
+                }
+            }
+        }
+
+        private void SkipList()
+        {
+            int size = reader.ReadInt32();
+            SkipBytes(size);
+        }
+
+        AviPacket ProcessStreamData(int streamIndex, bool compressed)
+        {
+            long startOffset = reader.BaseStream.Position;
+            int size = reader.ReadInt32();
+            if (size < 0)
+                throw new FormatException("Invalid packet size");
+            long endOffset = startOffset + size + 4;
+            if (endOffset % 2 != 0)
+                endOffset++;
+            lastPacket = new AviPacket(reader.BaseStream, startOffset, endOffset, streamIndex);
+            return lastPacket;
+        }
+
+        private void ProcessJunk()
+        {
+            int size = reader.ReadInt32();
+            SkipBytes(size);
+        }
+
+        void SkipBytes(long skip)
+        {
+            reader.BaseStream.Seek(skip, SeekOrigin.Current);
+        }
+
+        object ParseStreamFormat()
+        {
+            int chunkSize = reader.ReadInt32();
+            if (chunkSize == 16)
+            {
+                return reader.FillType<WaveFormatExtensible>(chunkSize); // PCM
+            }
+            else if (chunkSize == 18) // compressed audio
+            {
+                WaveFormatExtensible format = reader.FillType<WaveFormatExtensible>(chunkSize);
+                return format;
+            }
+            else if (chunkSize == 30)
+            {
+                WaveFormatExtensible format = reader.FillType<WaveFormatExtensible>(chunkSize);
+                SkipBytes(12);
+                return format;
+            }
+            else if (chunkSize == 40)
+                return reader.FillType<BitmapInfoHeader>();
+            else
+                throw new NotSupportedException("Unknown stream format size");
+        }
+
+        AviHeader ParseHdrl()
+        {
+            FourCC avihType = (FourCC)reader.ReadInt32();
+            if ((string)avihType != "avih")
+                throw new FormatException("Expecting avih");
+
+            AviHeader header = reader.FillType<AviHeader>();
+
+            return header;
+        }
+    }
+}
