@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
-using Format = System.Windows.Media.DirectShow.Avi.FourCC;
+using Format = System.Windows.Media.DirectShow.FourCC;
 
 namespace System.Windows.Media.DirectShow.Avi
 {

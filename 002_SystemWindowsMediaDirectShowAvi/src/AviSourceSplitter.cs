@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Media.DirectShow.Filters;
-using Format = System.Windows.Media.DirectShow.Avi.FourCC;
+using Format = System.Windows.Media.DirectShow.FourCC;
 
 namespace System.Windows.Media.DirectShow.Avi
 {

@@ -45,9 +45,9 @@ namespace System.Windows.Media.DirectShow
                 if (propType == typeof(Int16))
                     writer.Write((short)v);
 
-                // FourCC is written as a 4-byte int and must convert to int.
+                // FourCC is written as the 4-byte int it converts to.
                 if (propType == typeof(FourCC))
-                    writer.Write((int)v);
+                    writer.Write((int)(FourCC)v);
             }
         }
 

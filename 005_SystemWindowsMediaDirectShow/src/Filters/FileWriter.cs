@@ -1,5 +1,4 @@
 using System.IO;
-using System.Windows.Media.DirectShow.Interop;
 using System.Windows.Media.DirectShow.Pins;
 
 namespace System.Windows.Media.DirectShow.Filters

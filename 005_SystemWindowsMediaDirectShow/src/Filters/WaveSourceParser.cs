@@ -38,6 +38,11 @@ namespace System.Windows.Media.DirectShow.Filters
             get { return _outputPin; }
         }
 
+        internal int DataSize
+        {
+            get { return dataSize; }
+        }
+
         /// <summary>
         /// The header must be parsed first because SetFormat builds the media type from the parsed
         /// format.
@@ -94,7 +99,9 @@ namespace System.Windows.Media.DirectShow.Filters
             mediaType.SampleSize = format.SamplesPerSec;
             
 
-            // A new output pin is created and added each time a stream becomes available.
+            // Each stream that becomes available replaces the output pin, with its own format.
+            if (_outputPin != null)
+                Pins.Remove(_outputPin);
             _outputPin = new WaveSourceParserOutputPin(this, mediaType);
 
             Pins.Add(_outputPin);
