@@ -58,5 +58,72 @@ namespace Tests
             Assert.Equal(new[] { MediaNotification.Started, MediaNotification.Completed }, events.Notifications.ToArray());
             Assert.Equal(data, output.ToArray());
         }
+
+        [Fact]
+        public void WaveLoadedByStreamRunsAgainFromTheStartAfterStop()
+        {
+            byte[] data = Host.Tone(300, 8000, 2, 1);
+            Build(true);
+            Host.OnUI(() => source.LoadAsync(new MemoryStream(Host.Wav(2, 8000, 16, data))));
+            events.WaitFor(MediaNotification.Completed);
+            Assert.Equal(data, output.ToArray());
+
+            Host.OnUI(() => graph.StopAsync());
+            events.WaitFor(MediaNotification.Stopped);
+            output.SetLength(0);
+            Host.OnUI(() => graph.RunAsync());
+            events.WaitFor(MediaNotification.Completed, 2);
+            Assert.Equal(data, output.ToArray());
+        }
+
+        [Fact]
+        public void LoadErrorsEndInLoadCompletedWithTheError()
+        {
+            Build(true);
+            Host.OnUI(() => source.LoadAsync(new Uri("no-such-file.wav", UriKind.Relative)));
+            Assert.True(loadedEvent.WaitOne(Host.Timeout));
+            Assert.NotNull(loaded.Error);
+            events.WaitFor(MediaNotification.Error);
+
+            // A fmt chunk of 18 bytes is refused.
+            byte[] wav = Host.Wav(1, 8000, 16, new byte[100]);
+            wav[16] = 18;
+            loadedEvent.Reset();
+            Host.OnUI(() => source.LoadAsync(new MemoryStream(wav)));
+            Assert.True(loadedEvent.WaitOne(Host.Timeout));
+            Assert.IsType<InvalidDirectShowMediaTypeException>(loaded.Error);
+        }
+
+        [Fact]
+        public void RunWithNothingLoadedRaisesErrorAndStaysStopped()
+        {
+            Build(false);
+            Host.OnUI(() =>
+            {
+                graph.PauseAsync();
+                graph.RunAsync();
+            });
+            events.WaitFor(MediaNotification.Error);
+            Assert.Equal(FilterState.Stopped, Host.OnUI(() => graph.State));
+            Assert.Equal(new[] { MediaNotification.Error }, events.Notifications.ToArray());
+        }
+
+        [Fact]
+        public void SecondLoadLeavesOnePinWithTheNewFormat()
+        {
+            Build(false);
+            Host.OnUI(() => source.LoadAsync(new MemoryStream(Host.Wav(1, 8000, 16, new byte[64]))));
+            Assert.True(loadedEvent.WaitOne(Host.Timeout));
+            loadedEvent.Reset();
+            Host.OnUI(() => source.LoadAsync(new MemoryStream(Host.Wav(2, 44100, 16, new byte[64]))));
+            Assert.True(loadedEvent.WaitOne(Host.Timeout));
+
+            IPin pin = Assert.Single(source.Pins);
+            var format = (WaveFormatExtensible)pin.MediaTypes.Single().Format;
+            Assert.Equal(2, format.Channels);
+            Assert.Equal(44100, format.SamplesPerSec);
+            Assert.Same(pin, writer.Pins[0].ConnectedPin);
+            Assert.Same(format, writer.Pins[0].ConnectedMediaType.Format);
+        }
     }
 }
