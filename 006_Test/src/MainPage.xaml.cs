@@ -9,7 +9,6 @@ using System.Windows.Media.DirectShow.Ogg;
 using System.Windows.Media.DirectShow;
 using System.Windows.Media.DirectShow.UI;
 using System.ComponentModel;
-using System.Windows.Media.DirectShow.UI.Samples;
 
 namespace Test
 {
