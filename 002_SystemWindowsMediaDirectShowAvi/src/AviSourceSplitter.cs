@@ -40,9 +40,10 @@ namespace System.Windows.Media.DirectShow.Avi
                 var p = (BaseOutputPin)Pins[packet.StreamIndex];
                 if (p.ConnectedPin != null)
                 {
-                    // The length passed includes the 4-byte size field and any pad byte, since
-                    // StartOffset points at the size field.
-                    p.ProcessStream(packet.Stream, packet.StartOffset, (int)(packet.EndOffset - packet.StartOffset));
+                    // StartOffset points at the size field: the payload follows it and is as long
+                    // as it says, so neither the size field nor a pad byte is delivered.
+                    packet.Stream.Seek(packet.StartOffset, SeekOrigin.Begin);
+                    p.ProcessStream(packet.Stream, packet.StartOffset + 4, new BinaryReader(packet.Stream).ReadInt32());
                 }
             }
             if (State != FilterState.Stopped)
