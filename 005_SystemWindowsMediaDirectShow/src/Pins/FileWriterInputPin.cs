@@ -34,6 +34,10 @@ namespace System.Windows.Media.DirectShow.Pins
 
         public override void Receive(IMediaSample sample)
         {
+            // Written at the sample's media time (a byte position), so a writer can rewrite its
+            // header.
+            if (FileStream.Position != sample.StartMediaTime)
+                FileStream.Seek(sample.StartMediaTime, SeekOrigin.Begin);
             FileStream.Write(sample.Data, 0, (int)sample.Length);
         }
 
