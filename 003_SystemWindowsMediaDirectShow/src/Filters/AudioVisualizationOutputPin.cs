@@ -18,9 +18,22 @@ namespace System.Windows.Media.DirectShow.Filters
             this.filter = filter;
         }
 
+        /// <summary>
+        /// The upstream format, set by the input pin when it connects; the media type carries it.
+        /// </summary>
+        internal WaveFormatExtensible Format
+        {
+            set
+            {
+                format = value;
+                _mediaTypes[0].Format = value;
+            }
+        }
+
         public override void ProcessSample(IMediaSample sample)
         {
-            // The format is taken from the first sample only; later format changes are ignored.
+            // The input pin sets the format at each connection; a sample gives it only if none
+            // was set.
             if (format == null)
             {
                 format = sample.MediaType.Format as WaveFormatExtensible;

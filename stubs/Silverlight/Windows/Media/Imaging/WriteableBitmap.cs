@@ -3,7 +3,7 @@
 // bitmap has the element's laid-out size and blank pixels.
 namespace System.Windows.Media.Imaging
 {
-    public class WriteableBitmap
+    public class WriteableBitmap : ImageSource
     {
         public WriteableBitmap(int pixelWidth, int pixelHeight)
         {
