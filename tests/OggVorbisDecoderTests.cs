@@ -106,11 +106,12 @@ namespace Tests
             events.WaitFor(MediaNotification.Completed);
             Host.OnUI(() => graph.StopAsync());
             events.WaitFor(MediaNotification.Stopped);
+            byte[] first = output.ToArray();
+            output.SetLength(0);
             Host.OnUI(() => graph.RunAsync());
             events.WaitFor(MediaNotification.Completed, 2);
-            byte[] data = output.ToArray();
-            Assert.Equal(2 * Expected("test2.ogg")[2], data.Length);
-            Assert.Equal(data.Take(data.Length / 2), data.Skip(data.Length / 2));
+            Assert.Equal(Expected("test2.ogg")[2], first.Length);
+            Assert.Equal(first, output.ToArray());
         }
 
         [Fact]
