@@ -17,6 +17,7 @@ namespace Tests
         GraphEvents events;
         OggVorbisDecoder source = new OggVorbisDecoder();
         FileWriter writer;
+        WaveWriter wave;
         MemoryStream output = new MemoryStream();
         AsyncCompletedEventArgs loaded;
         AutoResetEvent loadedEvent = new AutoResetEvent(false);
@@ -39,7 +40,10 @@ namespace Tests
                     loaded = e;
                     if (e.Error == null)
                     {
-                        graph.ConnectFilters(source, writer);
+                        // WaveWriterPage's graph when a wave writer was added, else OggPage's.
+                        graph.ConnectFilters(source, (IBaseFilter)wave ?? writer, false);
+                        if (wave != null)
+                            graph.ConnectFilters(wave, writer, false);
                         if (run)
                             graph.RunAsync();
                     }
@@ -86,6 +90,25 @@ namespace Tests
             events.WaitFor(MediaNotification.Completed);
             Assert.Equal(new[] { MediaNotification.Started, MediaNotification.Completed }, events.Notifications.ToArray());
             Assert.Equal(expected[2], output.Length);
+        }
+
+        [Fact]
+        public void WaveWriterPageGraphWritesTheDecodedStreamAsWav()
+        {
+            wave = new WaveWriter();
+            Host.OnUI(() => graph.AddFilter("wave", wave));
+            Load("test2.ogg");
+            events.WaitFor(MediaNotification.Completed);
+
+            int[] expected = Expected("test2.ogg");
+            var reader = new BinaryReader(new MemoryStream(output.ToArray()));
+            Assert.Equal("RIFF", (string)(FourCC)reader.ReadInt32());
+            reader.BaseStream.Position = 22;
+            Assert.Equal(expected[0], reader.ReadInt16());
+            Assert.Equal(expected[1], reader.ReadInt32());
+            reader.BaseStream.Position = 40;
+            Assert.Equal(expected[2], reader.ReadInt32());
+            Assert.Equal(44 + expected[2], output.Length);
         }
 
         [Fact]
