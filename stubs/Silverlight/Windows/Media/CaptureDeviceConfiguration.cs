@@ -1,6 +1,5 @@
 // Stand-in for Silverlight's System.Windows.Media.CaptureDeviceConfiguration: the plug-in's
-// capture devices and the user's consent to use them. Here the default microphone is a device of
-// no sound (see CaptureSource), and there is no user to ask.
+// capture devices. Here the default microphone is a device of no sound (see CaptureSource).
 namespace System.Windows.Media
 {
     public static class CaptureDeviceConfiguration
@@ -11,14 +10,6 @@ namespace System.Windows.Media
         public static AudioCaptureDevice GetDefaultAudioCaptureDevice()
         {
             return new AudioCaptureDevice() { DesiredFormat = new AudioFormat(WaveFormatType.Pcm, 1, 44100, 16) };
-        }
-
-        /// <summary>
-        /// Access is granted.
-        /// </summary>
-        public static bool RequestDeviceAccess()
-        {
-            return true;
         }
     }
 }

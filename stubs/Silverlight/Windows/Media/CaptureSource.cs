@@ -17,8 +17,6 @@ namespace System.Windows.Media
 
         public AudioCaptureDevice AudioCaptureDevice { get; set; }
 
-        public VideoCaptureDevice VideoCaptureDevice { get; set; }
-
         public void Start()
         {
             if (thread != null)
