@@ -21,16 +21,18 @@ namespace Tests
         WaveSourceParser source;
         AudioVisualization av;
         FileWriter writer;
+        VideoAudioRenderer renderer;
         BarVisualization bars;
         MemoryStream output;
         WaveFormatExtensible formatBeforeRun;
         int loads;
 
         /// <summary>
-        /// WavePage's graph with a file writer for the renderer: joined in LoadCompleted, then run;
-        /// a second call loads again as the Demo does. Returns each bar's height in pixels.
+        /// WavePage's graph, with a file writer for the renderer unless render: joined in
+        /// LoadCompleted, then run; a second call loads again as the Demo does. Returns each bar's
+        /// height in pixels.
         /// </summary>
-        int[] Play(short channels, byte[] data)
+        int[] Play(short channels, byte[] data, bool render = false)
         {
             string name = Host.WriteFile(".wav", Host.Wav(channels, Rate, 16, data));
             if (graph == null)
@@ -40,15 +42,16 @@ namespace Tests
                     events = new GraphEvents(graph);
                     source = new WaveSourceParser();
                     writer = new FileWriter();
+                    renderer = new VideoAudioRenderer();
                     bars = new BarVisualization() { Width = 300, Height = 200 };
                     av = new AudioVisualization(bars);
-                    graph.AddFilter("render", writer);
+                    graph.AddFilter("render", render ? (IBaseFilter)renderer : writer);
                     graph.AddFilter("source", source);
                     graph.AddFilter("av", av);
                     source.LoadCompleted += (s, e) =>
                     {
                         graph.ConnectFilters(source, av, false);
-                        graph.ConnectFilters(av, writer, false);
+                        graph.ConnectFilters(av, render ? (IBaseFilter)renderer : writer, false);
                         formatBeforeRun = (WaveFormatExtensible)av.OutputPin.ConnectedMediaType.Format;
                         graph.RunAsync();
                     };
@@ -65,7 +68,14 @@ namespace Tests
                 source.LoadAsync(new Uri(name, UriKind.Relative));
             });
             events.WaitFor(MediaNotification.Completed, ++loads);
-            Assert.Equal(data, output.ToArray());
+            if (render)
+            {
+                // The output pin's time stamps are whole milliseconds.
+                double end = data.Length / 2.0 / channels / Rate;
+                Assert.InRange(Host.OnUI(() => graph.CurrentPosition).TotalSeconds, end - 0.001, end + 0.001);
+            }
+            else
+                Assert.Equal(data, output.ToArray());
             return Host.OnUI(() =>
             {
                 var bitmap = (WriteableBitmap)((Image)bars.Content).Source;
@@ -81,10 +91,10 @@ namespace Tests
         }
 
         [Fact]
-        public void ToneThroughVisualizationReachesWriterAndDrawsItsBand()
+        public void ToneThroughVisualizationPlaysToItsEndAndDrawsItsBand()
         {
             byte[] data = Host.Tone(112 * Bin, Rate, 1, 1.5);
-            AssertPeaksAt(Play(1, data), 3);
+            AssertPeaksAt(Play(1, data, true), 3);
             Assert.Equal(Rate, formatBeforeRun.SamplesPerSec);
         }
 

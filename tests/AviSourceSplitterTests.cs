@@ -22,10 +22,10 @@ namespace Tests
         AsyncCompletedEventArgs loaded;
 
         /// <summary>
-        /// AviPage's graph with a file writer for the renderer: the splitter loads the AVI; with
-        /// run, LoadCompleted connects the audio and runs the graph.
+        /// AviPage's graph, with a file writer for the renderer unless one is given: the splitter
+        /// loads the AVI; with run, LoadCompleted connects the audio and runs the graph.
         /// </summary>
-        void Load(byte[] avi, bool run = false)
+        void Load(byte[] avi, bool run = false, IBaseFilter renderer = null)
         {
             var done = new ManualResetEvent(false);
             Host.OnUI(() =>
@@ -33,7 +33,7 @@ namespace Tests
                 graph = new FilterGraph();
                 events = new GraphEvents(graph);
                 splitter = new AviSourceSplitter();
-                var writer = new FileWriter() { FileStream = output };
+                var writer = renderer ?? new FileWriter() { FileStream = output };
                 graph.AddFilter("source", splitter);
                 graph.AddFilter("file", writer);
                 splitter.LoadCompleted += (s, e) =>
@@ -107,6 +107,15 @@ namespace Tests
             var mediaType = splitter.Pins[type == "vids" ? 0 : 1].MediaTypes.Single();
             Assert.Equal(fourCC == "RGBA" ? MediaSubTypes.ARGB : fourCC == "PCM" ? MediaSubTypes.PCM : MediaSubTypes.Unknown, mediaType.SubType);
             Assert.Equal(fourCC, (string)mediaType.FourCC);
+        }
+
+        [Fact]
+        public void AviPageGraphPlaysTheAudioToItsEnd()
+        {
+            // Two chunks of half a second each.
+            Load(TestAvi.Build(Frames, new[] { new byte[16000], new byte[16000] }), true, new VideoAudioRenderer());
+            events.WaitFor(MediaNotification.Completed);
+            Assert.Equal(TimeSpan.FromSeconds(1), Host.OnUI(() => graph.CurrentPosition));
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Media.DirectShow;
 using System.Windows.Media.DirectShow.Filters;
 using System.Windows.Media.DirectShow.Ogg;
+using System.Windows.Media.DirectShow.UI;
 using NVorbis;
 using Xunit;
 
@@ -17,14 +18,15 @@ namespace Tests
         GraphEvents events;
         OggVorbisDecoder source = new OggVorbisDecoder();
         FileWriter writer;
-        WaveWriter wave;
+        IBaseFilter middle, sink;
         MemoryStream output = new MemoryStream();
         AsyncCompletedEventArgs loaded;
         AutoResetEvent loadedEvent = new AutoResetEvent(false);
         bool run = true;
 
         /// <summary>
-        /// OggPage's graph, with a file writer as the sink: connected in LoadCompleted, then run.
+        /// The pages' graph, with a file writer as the sink unless another is added: connected in
+        /// LoadCompleted, then run.
         /// </summary>
         public OggVorbisDecoderTests()
         {
@@ -40,10 +42,10 @@ namespace Tests
                     loaded = e;
                     if (e.Error == null)
                     {
-                        // WaveWriterPage's graph when a wave writer was added, else OggPage's.
-                        graph.ConnectFilters(source, (IBaseFilter)wave ?? writer, false);
-                        if (wave != null)
-                            graph.ConnectFilters(wave, writer, false);
+                        // Through the middle filter when one was added.
+                        graph.ConnectFilters(source, middle ?? sink ?? writer, false);
+                        if (middle != null)
+                            graph.ConnectFilters(middle, sink ?? writer, false);
                         if (run)
                             graph.RunAsync();
                     }
@@ -79,9 +81,13 @@ namespace Tests
             return new[] { (int)f.Channels, f.SamplesPerSec };
         }
 
+        /// <summary>
+        /// OggPage's graph: the decoder, the visualization and the renderer.
+        /// </summary>
         [Fact]
-        public void OggLoadedByRelativeUriIsDecodedWhole()
+        public void OggLoadedByRelativeUriPlaysToItsEnd()
         {
+            Add(new AudioVisualization(new BarVisualization()), new VideoAudioRenderer());
             Load("test1.ogg");
             Assert.Null(loaded.Error);
             int[] expected = Expected("test1.ogg");
@@ -89,14 +95,28 @@ namespace Tests
 
             events.WaitFor(MediaNotification.Completed);
             Assert.Equal(new[] { MediaNotification.Started, MediaNotification.Completed }, events.Notifications.ToArray());
-            Assert.Equal(expected[2], output.Length);
+            double end = expected[2] / 2.0 / expected[0] / expected[1];
+            Assert.InRange(Host.OnUI(() => graph.CurrentPosition).TotalSeconds, end - 0.001, end + 0.001);
+        }
+
+        void Add(IBaseFilter middle, IBaseFilter sink)
+        {
+            this.middle = middle;
+            this.sink = sink;
+            Host.OnUI(() =>
+            {
+                graph.AddFilter("middle", middle);
+                if (sink == null)
+                    return;
+                graph.RemoveFilter(writer);
+                graph.AddFilter("sink", sink);
+            });
         }
 
         [Fact]
         public void WaveWriterPageGraphWritesTheDecodedStreamAsWav()
         {
-            wave = new WaveWriter();
-            Host.OnUI(() => graph.AddFilter("wave", wave));
+            Add(new WaveWriter(), null);
             Load("test2.ogg");
             events.WaitFor(MediaNotification.Completed);
 

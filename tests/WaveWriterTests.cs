@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Media.DirectShow;
 using System.Windows.Media.DirectShow.Filters;
+using System.Windows.Media.DirectShow.UI;
 using Xunit;
 
 namespace Tests
@@ -71,20 +72,28 @@ namespace Tests
         }
 
         [Fact]
-        public void TeeFeedsWriterAndSecondBranchThenStopKeepsFile()
+        public void TestAppMainPageGraphCompletesOnceBothBranchesFinished()
         {
-            byte[] data = Host.Tone(300, 8000, 1, 3);
+            byte[] data = Host.Tone(300, 8000, 1, 1);
             var tee = new PinTee();
+            var av = new AudioVisualization(new BarVisualization());
+            var renderer = new VideoAudioRenderer();
             var wave = new WaveWriter();
             var file = new FileWriter();
-            var other = new FileWriter();
-            var outputs = Build(() =>
+            TimeSpan position = TimeSpan.Zero;
+            Build(() =>
             {
                 graph.ConnectFilters(source, tee);
-                graph.ConnectFilters(tee, other);
+                graph.ConnectFilters(tee, av);
                 graph.ConnectFilters(tee, wave);
+                graph.ConnectFilters(av, renderer);
                 graph.ConnectFilters(wave, file);
-            }, file, other, tee, wave);
+                graph.MediaEvent += (s, e) =>
+                {
+                    if (e.Notification == MediaNotification.EC_COMPLETE)
+                        position = graph.CurrentPosition;
+                };
+            }, file, renderer, tee, av, wave);
             Host.OnUI(() => source.LoadAsync(new MemoryStream(Host.Wav(1, 8000, 16, data))));
 
             events.WaitFor(MediaNotification.EC_COMPLETE);
@@ -92,7 +101,8 @@ namespace Tests
             events.WaitFor(MediaNotification.EC_USERABORT);
             Assert.Equal(new[] { MediaNotification.Started, MediaNotification.Completed, MediaNotification.Stopped }, events.Notifications.ToArray());
             Assert.Equal(Host.Wav(1, 8000, 16, data), atCompleted);
-            Assert.Equal(data, outputs[1].ToArray());
+            // The renderer had played to the end (its time stamps are whole milliseconds).
+            Assert.InRange(position.TotalSeconds, 0.999, 1.001);
         }
 
         [Fact]
