@@ -12,6 +12,11 @@ namespace Tests
     {
         readonly string name;
 
+        /// <summary>
+        /// The length of each sample the input pins received.
+        /// </summary>
+        public readonly List<long> Received = new List<long>();
+
         public TestFilter(string name, AMMediaType[] inputs, AMMediaType[] outputs)
         {
             this.name = name;
@@ -49,6 +54,8 @@ namespace Tests
 
             public override void Receive(IMediaSample sample)
             {
+                lock (((TestFilter)Filter).Received)
+                    ((TestFilter)Filter).Received.Add(sample.Length);
             }
         }
 
