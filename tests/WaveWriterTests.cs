@@ -74,7 +74,7 @@ namespace Tests
         [Fact]
         public void TestAppMainPageGraphCompletesOnceBothBranchesFinished()
         {
-            byte[] data = Host.Tone(300, 8000, 1, 1);
+            byte[] data = Host.Tone(300, 44100, 2, 1);
             var tee = new PinTee();
             var av = new AudioVisualization(new BarVisualization());
             var renderer = new VideoAudioRenderer();
@@ -94,13 +94,18 @@ namespace Tests
                         position = graph.CurrentPosition;
                 };
             }, file, renderer, tee, av, wave);
-            Host.OnUI(() => source.LoadAsync(new MemoryStream(Host.Wav(1, 8000, 16, data))));
+            Host.OnUI(() => source.LoadAsync(new MemoryStream(Host.Wav(2, 44100, 16, data))));
 
+            // Pause, then run again, goes on where it paused.
+            events.WaitFor(MediaNotification.Started);
+            Host.OnUI(() => graph.PauseAsync());
+            events.WaitFor(MediaNotification.Paused);
+            Host.OnUI(() => graph.RunAsync());
             events.WaitFor(MediaNotification.EC_COMPLETE);
             Host.OnUI(() => graph.StopAsync());
             events.WaitFor(MediaNotification.EC_USERABORT);
-            Assert.Equal(new[] { MediaNotification.Started, MediaNotification.Completed, MediaNotification.Stopped }, events.Notifications.ToArray());
-            Assert.Equal(Host.Wav(1, 8000, 16, data), atCompleted);
+            Assert.Equal(new[] { MediaNotification.Started, MediaNotification.Paused, MediaNotification.Started, MediaNotification.Completed, MediaNotification.Stopped }, events.Notifications.ToArray());
+            Assert.Equal(Host.Wav(2, 44100, 16, data), atCompleted);
             // The renderer had played to the end (its time stamps are whole milliseconds).
             Assert.InRange(position.TotalSeconds, 0.999, 1.001);
         }

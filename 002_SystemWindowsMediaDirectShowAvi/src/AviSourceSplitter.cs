@@ -22,7 +22,9 @@ namespace System.Windows.Media.DirectShow.Avi
         protected override void RunInternal(TimeSpan start)
         {
             base.RunInternal(start);
-            this.QueueWork(this.SendPackets);
+            // Resumed from pause, the packets already queued go on.
+            if (State != FilterState.Paused)
+                this.QueueWork(this.SendPackets);
         }
 
         private void SendPackets(object s)

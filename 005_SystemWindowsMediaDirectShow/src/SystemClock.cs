@@ -4,8 +4,8 @@ using System.Threading;
 namespace System.Windows.Media.DirectShow
 {
     /// <summary>
-    /// Reference clock of a graph with no clock of its own: the time elapsed since the clock was
-    /// made.
+    /// Reference clock of a graph with no clock of its own: the time elapsed since the graph last
+    /// ran from stopped, so that it is the time of the stream.
     /// </summary>
     public class SystemClock : IReferenceClock
     {
@@ -17,8 +17,13 @@ namespace System.Windows.Media.DirectShow
             _graph = graph;
         }
 
+        /// <summary>
+        /// Read while the graph is stopped, as RunAsync does, it starts again from zero.
+        /// </summary>
         public TimeSpan GetTime()
         {
+            if (_graph.State == FilterState.Stopped)
+                watch.Restart();
             return watch.Elapsed;
         }
 

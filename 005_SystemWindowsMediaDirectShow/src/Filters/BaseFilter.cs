@@ -68,8 +68,9 @@ namespace System.Windows.Media.DirectShow.Filters
         }
 
         /// <summary>
-        /// The state is set after PauseInternal, but Run sets it before RunInternal, so RunInternal
-        /// observes Running.
+        /// The state is set after PauseInternal. Run from stopped sets it before RunInternal, so
+        /// RunInternal and the work it starts observe Running; from paused it is set after, so
+        /// RunInternal observes Paused and resumes.
         /// </summary>
         public void Pause()
         {
@@ -84,8 +85,10 @@ namespace System.Windows.Media.DirectShow.Filters
         {
             if (_state != FilterState.Running)
             {
-                _state = FilterState.Running;
+                if (_state == FilterState.Stopped)
+                    _state = FilterState.Running;
                 RunInternal(start);
+                _state = FilterState.Running;
             }
         }
 

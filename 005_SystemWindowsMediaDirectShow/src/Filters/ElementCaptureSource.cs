@@ -59,21 +59,25 @@ namespace System.Windows.Media.DirectShow.Filters
                 throw new InvalidOperationException("No element set for this filter");
 
             base.RunInternal(start);
-            QueueWork(Capture);
+            if (State != FilterState.Paused)
+                QueueWork(Capture);
         }
 
         /// <summary>
         /// Frame n is rendered at n / framesPerSecond from the start of the run and stamped with
-        /// that time; the loop ends when the filter leaves Running (Stop aborts it).
+        /// that time, unless paused then; the loop ends when the filter stops (Stop aborts it).
         /// </summary>
         private void Capture(object state)
         {
             Stopwatch clock = Stopwatch.StartNew();
-            for (long frame = 0; State == FilterState.Running; frame++)
+            for (long frame = 0; State != FilterState.Stopped; frame++)
             {
-                int[] pixels = null;
-                Graph.Dispatcher.Invoke(() => pixels = new WriteableBitmap(_element, null).Pixels);
-                _outputPin.Deliver(pixels, pixels.Length * 4, FrameTime(frame), FrameTime(frame + 1));
+                if (State == FilterState.Running)
+                {
+                    int[] pixels = null;
+                    Graph.Dispatcher.Invoke(() => pixels = new WriteableBitmap(_element, null).Pixels);
+                    _outputPin.Deliver(pixels, pixels.Length * 4, FrameTime(frame), FrameTime(frame + 1));
+                }
 
                 TimeSpan wait = FrameTime(frame + 1) - clock.Elapsed;
                 if (wait > TimeSpan.Zero)

@@ -54,12 +54,14 @@ namespace System.Windows.Media.DirectShow.Ogg
         }
 
         /// <summary>
-        /// The decoding runs on the filter's worker, which Stop aborts.
+        /// The decoding runs on the filter's worker, which Stop aborts; resumed from pause, it
+        /// goes on.
         /// </summary>
         protected override void RunInternal(TimeSpan start)
         {
             base.RunInternal(start);
-            this.QueueWork(this.Decode);
+            if (State != FilterState.Paused)
+                this.QueueWork(this.Decode);
         }
 
         /// <summary>
