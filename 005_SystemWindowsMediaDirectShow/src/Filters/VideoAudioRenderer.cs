@@ -17,7 +17,6 @@ namespace System.Windows.Media.DirectShow.Filters
         /// The pins that had end of stream since the last run from stopped.
         /// </summary>
         List<IPin> ended = new List<IPin>();
-        bool paused;
 
         public VideoAudioRenderer()
         {
@@ -65,7 +64,7 @@ namespace System.Windows.Media.DirectShow.Filters
         /// </summary>
         protected override void RunInternal(TimeSpan start)
         {
-            if (!paused)
+            if (State != FilterState.Paused)
             {
                 lock (ended)
                     ended.Clear();
@@ -73,7 +72,6 @@ namespace System.Windows.Media.DirectShow.Filters
                 source.Stop();
                 mediaElement.SetSource(source);
             }
-            paused = false;
             mediaElement.Play();
             base.RunInternal(start);
         }
@@ -82,14 +80,12 @@ namespace System.Windows.Media.DirectShow.Filters
         {
             base.PauseInternal();
             mediaElement.Pause();
-            paused = true;
         }
 
         protected override void StopInternal()
         {
             mediaElement.Stop();
             source.Stop();
-            paused = false;
             base.StopInternal();
         }
 
