@@ -35,25 +35,12 @@ namespace System.Windows.Media.DirectShow.Filters
                 throw new InvalidOperationException("Filter is currently running");
 
             AudioFormat device = captureSource.AudioCaptureDevice.DesiredFormat;
-            WaveFormatExtensible format = new WaveFormatExtensible();
-            format.FormatTag = (short)device.WaveFormat;
-            format.Channels = (short)device.Channels;
-            format.SamplesPerSec = device.SamplesPerSecond;
-            format.BitsPerSample = (short)device.BitsPerSample;
-            format.BlockAlign = (short)(format.Channels * format.BitsPerSample / 8);
-            format.AverageBytesPerSecond = format.SamplesPerSec * format.BlockAlign;
-
-            AMMediaType mediaType = new AMMediaType();
-            mediaType.MajorType = MediaMajorTypes.Audio;
-            mediaType.SubType = MediaSubTypes.PCM;
-            mediaType.FixedSizeSamples = true;
-            mediaType.Format = format;
-            mediaType.SampleSize = format.BlockAlign;
+            AMMediaType mediaType = WaveFormatExtensible.PcmMediaType((short)device.Channels, device.SamplesPerSecond, (short)device.BitsPerSample);
 
             if (_outputPin != null)
                 Pins.Remove(_outputPin);
             // A device buffer holds at most a second.
-            _outputPin = new CaptureOutputPin(this, "Capture output", mediaType) { BufferSize = format.AverageBytesPerSecond };
+            _outputPin = new CaptureOutputPin(this, "Capture output", mediaType) { BufferSize = ((WaveFormatExtensible)mediaType.Format).AverageBytesPerSecond };
             Pins.Add(_outputPin);
             sink.CaptureSource = captureSource;
 

@@ -29,23 +29,9 @@ namespace System.Windows.Media.DirectShow.Ogg
         {
             base.OnStreamAvailable(stream);
 
-            WaveFormatExtensible format = new WaveFormatExtensible();
+            AMMediaType mediaType;
             using (VorbisReader reader = new VorbisReader(stream, false))
-            {
-                format.Channels = (short)reader.Channels;
-                format.SamplesPerSec = reader.SampleRate;
-            }
-            format.FormatTag = 1;
-            format.BitsPerSample = 16;
-            format.BlockAlign = (short)(format.Channels * 2);
-            format.AverageBytesPerSecond = format.SamplesPerSec * format.BlockAlign;
-
-            AMMediaType mediaType = new AMMediaType();
-            mediaType.MajorType = MediaMajorTypes.Audio;
-            mediaType.SubType = MediaSubTypes.PCM;
-            mediaType.FixedSizeSamples = true;
-            mediaType.Format = format;
-            mediaType.SampleSize = format.BlockAlign;
+                mediaType = WaveFormatExtensible.PcmMediaType((short)reader.Channels, reader.SampleRate, 16);
 
             if (_outputPin != null)
                 Pins.Remove(_outputPin);
