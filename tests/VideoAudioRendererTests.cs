@@ -83,7 +83,7 @@ namespace Tests
             var video = Type(MediaMajorTypes.Video, MediaSubTypes.ARGB);
             video.FourCC = "RGBA";
             video.Format = new BitmapInfoHeader { Width = 320, Height = 240 };
-            Run(new Feed(audio, video));
+            Run(new TestFilter("feed", new AMMediaType[0], new[] { audio, video }));
 
             ((IMemInputPin)renderer.Pins[0]).Receive(new Sample(audio));
             var streams = ((MediaElement)renderer.UIElement).AvailableMediaStreams.ToDictionary(s => s.Type, s => s.MediaAttributes);
@@ -104,31 +104,6 @@ namespace Tests
         static AMMediaType Type(Guid major, Guid sub)
         {
             return new AMMediaType { MajorType = major, SubType = sub };
-        }
-
-        /// <summary>
-        /// A source with an output pin per media type that pushes nothing by itself.
-        /// </summary>
-        class Feed : BaseFilter
-        {
-            public Feed(params AMMediaType[] types)
-            {
-                foreach (var type in types)
-                    Pins.Add(new Output(this, type));
-            }
-
-            public override string Name { get { return "feed"; } }
-
-            class Output : BaseOutputPin
-            {
-                AMMediaType type;
-
-                public Output(IBaseFilter filter, AMMediaType type) : base(filter) { this.type = type; }
-
-                public override string Name { get { return "out"; } }
-
-                public override IEnumerable<AMMediaType> MediaTypes { get { return new[] { type }; } }
-            }
         }
 
         /// <summary>
