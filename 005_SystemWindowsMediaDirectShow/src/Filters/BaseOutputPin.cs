@@ -96,18 +96,25 @@ namespace System.Windows.Media.DirectShow.Filters
                     if (sample == null)
                         break;
 
-                    // Keeps the sample referenced during Receive. The finally block releases it
-                    // even if delivery throws.
-                    sample.AddRef();
-                    try
-                    {
-                        DeliverAsync(sample);
-                    }
-                    finally
-                    {
-                        sample.Release();
-                    }
+                    DeliverReferenced(sample);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Keeps the sample referenced during Receive. The finally block releases it even if
+        /// delivery throws.
+        /// </summary>
+        protected void DeliverReferenced(IMediaSample sample)
+        {
+            sample.AddRef();
+            try
+            {
+                DeliverAsync(sample);
+            }
+            finally
+            {
+                sample.Release();
             }
         }
 

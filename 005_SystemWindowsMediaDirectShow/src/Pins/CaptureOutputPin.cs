@@ -66,17 +66,7 @@ namespace System.Windows.Media.DirectShow.Pins
             sample.StartMediaTime = position;
             sample.EndMediaTime = position += length;
             sample.MediaType = _mediaTypes[0];
-
-            // Keeps the sample referenced during Receive, as DeliverBuffer does.
-            sample.AddRef();
-            try
-            {
-                DeliverAsync(sample);
-            }
-            finally
-            {
-                sample.Release();
-            }
+            DeliverReferenced(sample);
         }
     }
 }

@@ -45,15 +45,7 @@ namespace System.Windows.Media.DirectShow.Pins
                 sample.Length = data.Length;
                 sample.StartMediaTime = position;
                 sample.EndMediaTime = position + data.Length;
-                sample.AddRef();
-                try
-                {
-                    DeliverAsync(sample);
-                }
-                finally
-                {
-                    sample.Release();
-                }
+                DeliverReferenced(sample);
             }
         }
     }
