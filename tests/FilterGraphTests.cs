@@ -36,6 +36,10 @@ namespace Tests
                 // The output's link is freed for the new input (which refuses audio).
                 Assert.Throws<DirectShowException>(() => graph.ConnectDirect(out2, videoIn, Audio));
                 Assert.Null(videoIn.ConnectedPin);
+                Assert.Null(out2.ConnectedPin);
+                Assert.Null(out2.ConnectedMediaType);
+                graph.ConnectFilters(source, sink);
+                Assert.Same(audioIn, out2.ConnectedPin);
             });
 
             sink.Run(TimeSpan.Zero);

@@ -172,12 +172,20 @@ namespace System.Windows.Media.DirectShow.Filters
             }
             this.ConnectedMediaType = useMediaType;
 
-            //notify the receive connection
-            this.ConnectedPin.ReceiveConnection(this, mediaType);
+            // A refusal by the input pin leaves this pin unconnected again.
+            try
+            {
+                //notify the receive connection
+                this.ConnectedPin.ReceiveConnection(this, mediaType);
 
-            // Runs after ReceiveConnection, so a refused type throws with ConnectedPin already
-            // assigned.
-            QueryToConnectedPinNewMediaType(mediaType);
+                QueryToConnectedPinNewMediaType(mediaType);
+            }
+            catch
+            {
+                this.ConnectedPin = null;
+                this.ConnectedMediaType = null;
+                throw;
+            }
 
             //use the connected pin allocator (if any), else create a new one
             if (Allocator == null)
