@@ -70,7 +70,7 @@ namespace Tests
         {
             Assert.Equal("RIFF", (string)(FourCC)0x46464952);
             Assert.Equal(0x46464952, (int)(FourCC)"RIFF");
-            Assert.Equal(0x00495641, (int)(FourCC)"AVI");
+            Assert.Equal(0x20495641, (int)(FourCC)"AVI");
             Assert.Equal("RGB24", (string)(FourCC)"RGB24");
             Assert.Equal("\0\0\0\0", new FourCC().Value);
         }

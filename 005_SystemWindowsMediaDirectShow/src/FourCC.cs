@@ -37,12 +37,11 @@ namespace System.Windows.Media.DirectShow
         }
 
         /// <summary>
-        /// The first four characters in the int's bytes, a shorter code padded with zeros.
+        /// The first four characters in the int's bytes, a shorter code padded with spaces.
         /// </summary>
         public static explicit operator int(FourCC value)
         {
-            byte[] bytes = new byte[4];
-            Encoding.GetEncoding("iso-8859-1").GetBytes(value.Value, 0, Math.Min(4, value.Value.Length), bytes, 0);
+            byte[] bytes = Encoding.GetEncoding("iso-8859-1").GetBytes(value.Value.PadRight(4).Substring(0, 4));
             return BitConverter.ToInt32(bytes, 0);
         }
 
