@@ -68,10 +68,12 @@ namespace Tests
             return Patch(TestAvi.Build(Frames, new[] { new byte[8] }), text, skip, Latin1.GetBytes(bytes));
         }
 
-        [Fact]
-        public void ClassicAviGivesAPinAStreamTypedFromItsHeaders()
+        [Theory]
+        [InlineData(0)]
+        [InlineData(6)]
+        public void ClassicAviGivesAPinAStreamTypedFromItsHeaders(int codecData)
         {
-            Load(Avi());
+            Load(TestAvi.Build(Frames, new[] { new byte[8] }, new byte[codecData]));
 
             Assert.Null(loaded.Error);
             var types = splitter.Pins.Select(p => p.MediaTypes.Single()).ToArray();
@@ -139,15 +141,42 @@ namespace Tests
             Assert.Equal(error, loaded.Error.Message);
         }
 
-        [Fact]
-        public void ParserReadsThePacketsUpToTheIndex()
+        [Theory]
+        [InlineData("RIFF", "RIFF", new[] { 0, 1, 0 })]
+        [InlineData("00db", "LIST\x18\0\0\0rec JUNK\x0C\0\0\0", new[] { 1, 0 })]
+        public void ParserReadsThePacketsUpToTheIndex(string text, string bytes, int[] streams)
         {
-            var parser = new AviFileParser(new BinaryReader(new MemoryStream(Avi())));
+            // The second case turns the first frame into a record list that holds padding.
+            var parser = new AviFileParser(new BinaryReader(new MemoryStream(Avi(text, 0, bytes))));
             Assert.Throws<InvalidOperationException>(() => parser.ReadNextPacket());
             parser.Parse();
 
-            Assert.Equal(new[] { 0, 1, 0 }, new[] { parser.ReadNextPacket(), parser.ReadNextPacket(), parser.ReadNextPacket() }.Select(p => p.StreamIndex));
+            Assert.Equal(streams, streams.Select(s => parser.ReadNextPacket().StreamIndex));
             Assert.Null(parser.ReadNextPacket());
+        }
+
+        [Theory]
+        [InlineData("RIFF", "RIFF", 2)]
+        [InlineData("JUNK", "LIST\x14\0\0\0INFOISFT\0\0\0\0INAM\0\0\0\0", 3)]
+        public void ParsedListsAreThoseOfTheFile(string text, string bytes, int lists)
+        {
+            // The second case turns the padding into a metadata list of two entries.
+            AviFile file = new AviFileParser(new BinaryReader(new MemoryStream(Avi(text, 0, bytes)))).Parse();
+
+            Assert.Equal(lists, file.Lists.Count);
+            Assert.Equal(2, file.Lists[0].Lists.Count);
+            Assert.Equal("movi", file.Lists.Last().Name);
+        }
+
+        [Fact]
+        public void WriterFillsInTheRiffSize()
+        {
+            var stream = new MemoryStream();
+            var file = new AviFile();
+            file.Lists.Add(new AviList());
+            new AviFileWriter(new BinaryWriter(stream)).Write(file);
+
+            Assert.Equal(stream.Length - 8, BitConverter.ToInt32(stream.ToArray(), 4));
         }
 
         [Fact]

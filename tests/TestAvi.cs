@@ -15,9 +15,10 @@ namespace Tests
         public const short Channels = 2;
 
         /// <summary>
-        /// Frames and audio chunks alternate in movi, each indexed in idx1.
+        /// Frames and audio chunks alternate in movi, each indexed in idx1. Codec data, when given,
+        /// follows the video format's 40-byte header.
         /// </summary>
-        public static byte[] Build(byte[][] frames, byte[][] audio)
+        public static byte[] Build(byte[][] frames, byte[][] audio, byte[] codecData = null)
         {
             var movi = new List<byte[]> { Tag("movi") };
             var index = new List<byte[]>();
@@ -36,11 +37,11 @@ namespace Tests
                     Chunk("avih", Ints(40000, 0, 0, 0x10, frames.Length, 0, 2, 0, Width, Height, 0, 0, 0, 0)),
                     Chunk("LIST", Tag("strl"),
                         Chunk("strh", Tag("vids"), Ints(0, 0, 0, 0, 1, 25, 0, frames.Length, 0, -1, 0, 0, 0)),
-                        Chunk("strf", Ints(40, Width, Height), Shorts(1, 24), Ints(0, Width * Height * 3, 0, 0, 0, 0))),
+                        Chunk("strf", Ints(40, Width, Height), Shorts(1, 24), Ints(0, Width * Height * 3, 0, 0, 0, 0), codecData ?? new byte[0])),
                     Chunk("LIST", Tag("strl"),
                         Chunk("strh", Tag("auds"), Ints(0, 0, 0, 0, block, Rate * block, 0, audio.Sum(a => a.Length) / block, 0, -1, block, 0, 0)),
                         Chunk("strf", Shorts(1, Channels), Ints(Rate, Rate * block), Shorts((short)block, 16)))),
-                Chunk("JUNK", new byte[12]),
+                Chunk("JUNK", new byte[20]),
                 Chunk("LIST", movi.ToArray()),
                 Chunk("idx1", index.ToArray()));
         }

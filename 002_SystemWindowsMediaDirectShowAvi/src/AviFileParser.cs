@@ -21,8 +21,9 @@ namespace System.Windows.Media.DirectShow.Avi
 
         public AviFile Parse()
         {
-            // Resetting both fields makes a second Parse start packet reading again from the new
-            // data position.
+            // Rewinding and resetting both fields makes a second Parse start packet reading again
+            // from the new data position.
+            reader.BaseStream.Seek(0, SeekOrigin.Begin);
             dataPosition = null;
             lastPacket = null;
             Format fCC = reader.ReadInt32();
@@ -37,29 +38,36 @@ namespace System.Windows.Media.DirectShow.Avi
                 throw new ArgumentException("Invalid file format");
 
             var ret = new AviFile();
-            this.ParseList(ret.Lists, false);
+            // The top-level lists are read in turn until the packet data is reached.
+            while (!this.ParseList(ret.Lists, false) && !dataPosition.HasValue)
+            {
+            }
             return ret;
         }
 
         /// <summary>
         /// With skipList true the "LIST" tag has already been consumed and the caller has added the
         /// target list. Returns true once packet data has been reached, which unwinds every nested
-        /// call.
+        /// call, and false at the end of the list or after a JUNK chunk.
         /// </summary>
         private bool ParseList(IList<AviList> aviList, bool skipList)
         {
             if (!skipList)
             {
                 Format fourCC = reader.ReadInt32();
+                if (fourCC == "JUNK")
+                {
+                    ProcessJunk();
+                    return false;
+                }
                 if (fourCC != "LIST")
                     throw new FormatException("Expecting LIST");
                 aviList.Add(new AviList());
             }
-            // The list size and start position are read but never bound the loop; only the chunk
-            // tags decide when to stop.
+            // The list ends at its size, so the list that follows is its sibling.
             int size = (int)reader.ReadInt32();
             long startPosition = reader.BaseStream.Position;
-            while (true)
+            while (reader.BaseStream.Position < startPosition + size)
             {
                 string chunk = ((Format)reader.ReadInt32()).Value;
                 switch (chunk)
@@ -121,8 +129,8 @@ namespace System.Windows.Media.DirectShow.Avi
                         this.SkipList();
                         break;
                     case "INFO":
-                        type = (FourCC)reader.ReadInt32();
-                        this.SkipList();
+                        // Every entry of the metadata list is passed over.
+                        this.SkipBytes(startPosition + size - reader.BaseStream.Position);
                         break;
                     default:
                         // Index chunks such as "ix00" carry their own size and are stepped over
@@ -150,6 +158,7 @@ namespace System.Windows.Media.DirectShow.Avi
                         throw new FormatException("Unknown " + chunk);
                 }
             }
+            return false;
         }
 
         public AviPacket ReadNextPacket()
@@ -168,6 +177,15 @@ namespace System.Windows.Media.DirectShow.Avi
                 reader.BaseStream.Seek(lastPacket.EndOffset, SeekOrigin.Begin);
             }
             string packetHeader = ((Format)reader.ReadInt32()).Value;
+            // Chunks of no stream (padding, index) are passed over, and the packets of a record
+            // list are read as they come.
+            while (packetHeader != "idx1" && !char.IsDigit(packetHeader[0]))
+            {
+                int chunkSize = reader.ReadInt32();
+                if (packetHeader != "LIST" || ((Format)reader.ReadInt32()) != "rec ")
+                    this.SkipBytes(packetHeader == "LIST" ? chunkSize - 4 : chunkSize + chunkSize % 2);
+                packetHeader = ((Format)reader.ReadInt32()).Value;
+            }
             // The "idx1" index follows the packets, so null here means end of data.
             if (packetHeader == "idx1")
                 return null;
@@ -230,7 +248,7 @@ namespace System.Windows.Media.DirectShow.Avi
 
         /// <summary>
         /// The format kind is decided only by the chunk size: 16, 18 and 30 are read as audio, 40
-        /// as a bitmap header; any other size throws.
+        /// or more as a bitmap header whose codec data is passed over; any other size throws.
         /// </summary>
         private object ParseStreamFormat()
         {
@@ -248,14 +266,16 @@ namespace System.Windows.Media.DirectShow.Avi
             else if (size == 30)
             {
                 var walked = reader.FillType<WaveFormatExtensible>(size);
-                // Only the first 30 bytes are read into the structure here; the rest of this
-                // 42-byte layout is passed over to stay aligned.
+                // Only the 18 bytes of the structure are read here; the 12 extra bytes of this
+                // 30-byte layout are passed over to stay aligned.
                 SkipBytes(12);  //12 extra bytes
                 return walked;
             }
-            else if (size == 40)
+            else if (size >= 40)
             {
-                return reader.FillType<BitmapInfoHeader>();
+                var header = reader.FillType<BitmapInfoHeader>();
+                SkipBytes(size - 40);
+                return header;
             }
             throw new NotSupportedException("Unknown stream format size");
         }

@@ -5,7 +5,8 @@ using Format = System.Windows.Media.DirectShow.FourCC;
 namespace System.Windows.Media.DirectShow.Avi
 {
     /// <summary>
-    /// Writes only the RIFF and LIST tags with zero sizes; list contents are not written.
+    /// Writes the RIFF tag with its size, then only the LIST tags with zero sizes; list contents
+    /// are not written.
     /// </summary>
     public class AviFileWriter
     {
@@ -20,11 +21,16 @@ namespace System.Windows.Media.DirectShow.Avi
 
         public void Write(AviFile file)
         {
+            long start = writer.BaseStream.Position;
             writer.Write((int)(Format)"RIFF");
-            // The size is left as zero and is not filled in later.
+            // The size is filled in once the lists are written.
             writer.Write(0);
             writer.Write((int)(Format)"AVI");
             this.WriteLists(file.Lists);
+            long end = writer.BaseStream.Position;
+            writer.Seek((int)start + 4, SeekOrigin.Begin);
+            writer.Write((int)(end - start - 8));
+            writer.Seek((int)end, SeekOrigin.Begin);
         }
 
         private void WriteLists(IList<AviList> list)

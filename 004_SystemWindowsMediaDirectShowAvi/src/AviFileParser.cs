@@ -18,6 +18,7 @@ namespace System.Windows.Media.DirectShow.Avi
 
         public AviFile Parse()
         {
+            reader.BaseStream.Seek(0, SeekOrigin.Begin);
             dataPosition = null;
             lastPacket = null;
             FourCC type = (FourCC)reader.ReadInt32();
@@ -32,7 +33,9 @@ namespace System.Windows.Media.DirectShow.Avi
 
             AviFile file = new AviFile();
 
-            bool movieFound = ParseList(file.Lists, false);
+            bool movieFound = false;
+            while (!movieFound && !dataPosition.HasValue)
+                movieFound = ParseList(file.Lists, false);
 
             return file;
         }
@@ -43,6 +46,11 @@ namespace System.Windows.Media.DirectShow.Avi
             if (!skipList)
             {
                 type = (FourCC)reader.ReadInt32();
+                if ((string)type == "JUNK")
+                {
+                    ProcessJunk();
+                    return false;
+                }
                 if ((string)type != "LIST")
                     throw new FormatException("Expecting LIST");
                 aviList.Add(new AviList());
@@ -51,7 +59,7 @@ namespace System.Windows.Media.DirectShow.Avi
             int aviHeaderListSize = reader.ReadInt32();
             long start = reader.BaseStream.Position;
 
-            while (true)
+            while (reader.BaseStream.Position < start + aviHeaderListSize)
             {
                 string aviHeaderListType = ((FourCC)reader.ReadInt32()).Value;
                 switch (aviHeaderListType)
@@ -109,8 +117,7 @@ namespace System.Windows.Media.DirectShow.Avi
                         SkipList();
                         break;
                     case "INFO":
-                        FourCC p = (FourCC)reader.ReadInt32();
-                        SkipList();
+                        SkipBytes(start + aviHeaderListSize - reader.BaseStream.Position);
                         break;
                     default:
                         if (aviHeaderListType.StartsWith("ix"))
@@ -130,6 +137,7 @@ namespace System.Windows.Media.DirectShow.Avi
                         break;
                 }
             }
+            return false;
         }
 
         public AviPacket ReadNextPacket()
@@ -148,6 +156,13 @@ namespace System.Windows.Media.DirectShow.Avi
                 if (packetHeader == "idx1")
                 {
                     return null;
+                }
+                if (!char.IsDigit(packetHeader[0]))
+                {
+                    int size = reader.ReadInt32();
+                    if (packetHeader != "LIST" || ((FourCC)reader.ReadInt32()).Value != "rec ")
+                        SkipBytes(packetHeader == "LIST" ? size - 4 : size + size % 2);
+                    continue;
                 }
 
                 string data = packetHeader.Substring(2);
@@ -214,8 +229,12 @@ namespace System.Windows.Media.DirectShow.Avi
                 SkipBytes(12);
                 return format;
             }
-            else if (chunkSize == 40)
-                return reader.FillType<BitmapInfoHeader>();
+            else if (chunkSize >= 40)
+            {
+                BitmapInfoHeader header = reader.FillType<BitmapInfoHeader>();
+                SkipBytes(chunkSize - 40);
+                return header;
+            }
             else
                 throw new NotSupportedException("Unknown stream format size");
         }
