@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows.Media.DirectShow;
 using System.Windows.Media.DirectShow.Filters;
 using Xunit;
@@ -87,6 +88,60 @@ namespace Tests
 
             Assert.Same(sink2, events.WaitFor(MediaNotification.Completed).Filter);
             Assert.Equal(new[] { MediaNotification.Completed }, events.Notifications.ToArray());
+        }
+
+        [Fact]
+        public void FailedRunStopsTheFiltersItStarted()
+        {
+            // The sink runs first; the source, with nothing loaded, refuses to run.
+            TestFilter sink = Add("sink", new[] { Audio }, None);
+            var events = new GraphEvents(graph);
+            Host.OnUI(() =>
+            {
+                graph.AddFilter("source", new WaveSourceParser());
+                graph.RunAsync();
+            });
+
+            events.WaitFor(MediaNotification.Error);
+            Assert.Equal(FilterState.Stopped, sink.State);
+        }
+
+        [Fact]
+        public void StateChangesRunInTheOrderAsked()
+        {
+            var sink = new GatedFilter();
+            Host.OnUI(() => graph.AddFilter("sink", sink));
+            var events = new GraphEvents(graph);
+            Host.OnUI(() =>
+            {
+                graph.RunAsync();
+                graph.StopAsync();
+            });
+            // The stop is asked for while the run is still under way.
+            Thread.Sleep(1500);
+            sink.Gate.Set();
+
+            events.WaitFor(MediaNotification.Stopped);
+            Assert.Equal(new[] { MediaNotification.Started, MediaNotification.Stopped }, events.Notifications.ToArray());
+            Assert.Equal(FilterState.Stopped, sink.State);
+        }
+
+        /// <summary>
+        /// A sink whose run waits until the gate opens.
+        /// </summary>
+        class GatedFilter : TestFilter
+        {
+            public readonly ManualResetEvent Gate = new ManualResetEvent(false);
+
+            public GatedFilter() : base("gated", new[] { Audio }, None)
+            {
+            }
+
+            protected override void RunInternal(TimeSpan start)
+            {
+                Gate.WaitOne(Host.Timeout);
+                base.RunInternal(start);
+            }
         }
 
         [Fact]

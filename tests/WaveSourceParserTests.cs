@@ -94,6 +94,24 @@ namespace Tests
             Assert.IsType<InvalidDirectShowMediaTypeException>(loaded.Error);
         }
 
+        [Theory]
+        [InlineData("no-such-file.wav")]
+        [InlineData("unknown://host/test1.wav")]
+        public void FailedUriLoadOutsideAGraphEndsInLoadCompleted(string uri)
+        {
+            // The second request cannot even be created.
+            var parser = new WaveSourceParser();
+            parser.LoadCompleted += (s, e) =>
+            {
+                loaded = e;
+                loadedEvent.Set();
+            };
+            Host.OnUI(() => parser.LoadAsync(new Uri(uri, UriKind.RelativeOrAbsolute)));
+
+            Assert.True(loadedEvent.WaitOne(Host.Timeout), "No LoadCompleted");
+            Assert.NotNull(loaded.Error);
+        }
+
         [Fact]
         public void RunWithNothingLoadedRaisesErrorAndStaysStopped()
         {
@@ -122,6 +140,7 @@ namespace Tests
             var format = (WaveFormatExtensible)pin.MediaTypes.Single().Format;
             Assert.Equal(2, format.Channels);
             Assert.Equal(44100, format.SamplesPerSec);
+            Assert.Equal(format.BlockAlign, pin.MediaTypes.Single().SampleSize);
             Assert.Same(pin, writer.Pins[0].ConnectedPin);
             Assert.Same(format, writer.Pins[0].ConnectedMediaType.Format);
         }

@@ -198,6 +198,10 @@ namespace System.Windows.Media.DirectShow
         #region IMediaControl implementation
 
         FilterState _state = FilterState.Stopped;
+        /// <summary>
+        /// Runs the asynchronous state changes one at a time, in the order they were asked for.
+        /// </summary>
+        SingleThreadPool stateChanges = new SingleThreadPool();
 
         public FilterState State
         {
@@ -221,8 +225,8 @@ namespace System.Windows.Media.DirectShow
             // against the same reference instant.
             TimeSpan start = SyncSource.GetTime();
 
-            // Run executes on a pool thread; its result arrives only through MediaEvent.
-            System.Threading.ThreadPool.QueueUserWorkItem((s) => ((IMediaFilter)this).Run(start));
+            // Run executes off the UI thread; its result arrives only through MediaEvent.
+            stateChanges.QueueUserWorkItem((s) => ((IMediaFilter)this).Run(start), null);
         }
 
         /// <summary>
@@ -232,7 +236,7 @@ namespace System.Windows.Media.DirectShow
         {
             VerifyAccess();
 
-            System.Threading.ThreadPool.QueueUserWorkItem((s) => ((IMediaFilter)this).Stop());
+            stateChanges.QueueUserWorkItem((s) => ((IMediaFilter)this).Stop(), null);
         }
 
         /// <summary>
@@ -242,7 +246,7 @@ namespace System.Windows.Media.DirectShow
         {
             VerifyAccess();
 
-            System.Threading.ThreadPool.QueueUserWorkItem((s) => ((IMediaFilter)this).Pause());
+            stateChanges.QueueUserWorkItem((s) => ((IMediaFilter)this).Pause(), null);
         }
 
         #endregion
@@ -272,6 +276,9 @@ namespace System.Windows.Media.DirectShow
                 }
                 catch (Exception ex)
                 {
+                    // The filters already started are stopped even when the graph itself never
+                    // left Stopped.
+                    _filters.GetFiltersFromRenderer().ExecuteAction<IMediaFilter>((m) => m.Stop());
                     ((IMediaFilter)this).Stop();
                     NotifyEventInternal(new ErrorEventArgs(ex));
                 }

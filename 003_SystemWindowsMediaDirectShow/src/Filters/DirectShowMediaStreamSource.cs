@@ -174,8 +174,9 @@ namespace System.Windows.Media.DirectShow.Filters
                     {
                         // The event is reset under the queue lock; ReceiveMediaSample sets it
                         // under the same lock, so an arrival cannot be lost between the check and
-                        // the wait.
-                        sampleEvent.Reset();
+                        // the wait. Once stopped it stays set, so a stop is not lost either.
+                        if (!stopped)
+                            sampleEvent.Reset();
                         wait = true;
                     }
                     else

@@ -70,13 +70,16 @@ namespace System.Windows.Media.DirectShow.Filters
             if (this.ConnectedPin == null)
                 return;
 
-            this.Buffer.AppendStream(stream, offset, length);
+            lock (this)
+            {
+                this.Buffer.AppendStream(stream, offset, length);
+            }
             DeliverBuffer(false);
         }
 
         /// <summary>
-        /// Uses the same lock as BufferSample, so appends and draining never interleave. Returns
-        /// early until an allocator has created the buffer.
+        /// Uses the same lock as BufferSample and ProcessStream, so appends and draining never
+        /// interleave. Returns early until an allocator has created the buffer.
         /// </summary>
         protected virtual void DeliverBuffer(bool flush)
         {

@@ -110,9 +110,18 @@ namespace System.Windows.Media.DirectShow.Filters
         {
             if (_stream != null)
                 _stream.Dispose();//cerrar el actual
+            _stream = null;
 
-            request = WebRequest.Create(CurrentUri);
-            request.BeginGetResponse(OnGetResponse, null);
+            try
+            {
+                request = WebRequest.Create(CurrentUri);
+                request.BeginGetResponse(OnGetResponse, null);
+            }
+            catch (Exception e)
+            {
+                // A request that cannot start ends the load with its error in LoadCompleted.
+                OnLoadCompleted(new AsyncCompletedEventArgs(e, false, null));
+            }
         }
 
         /// <summary>
@@ -131,9 +140,9 @@ namespace System.Windows.Media.DirectShow.Filters
             catch (Exception e)
             {
                 // With an IMediaEvent graph the error is reported as an event and LoadCompleted
-                // then carries it too. Otherwise HandleException throws and the completion call is
-                // not reached.
-                HandleException(e);
+                // then carries it too. Otherwise LoadCompleted alone carries it.
+                if (this.Graph is IMediaEvent)
+                    HandleException(e);
 
                 OnLoadCompleted(new AsyncCompletedEventArgs(e, false, null));
             }

@@ -96,7 +96,7 @@ namespace System.Windows.Media.DirectShow.Filters
             mediaType.SubType = MediaSubTypes.PCM;
             mediaType.FixedSizeSamples = true;
             mediaType.Format = format;
-            mediaType.SampleSize = format.SamplesPerSec;
+            mediaType.SampleSize = format.BlockAlign;
             
 
             // Each stream that becomes available replaces the output pin, with its own format.
