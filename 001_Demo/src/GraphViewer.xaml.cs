@@ -123,6 +123,13 @@ namespace Demo
                 case MediaNotification.Stopping:
                     this.graph.StopAsync();
                     break;
+                // A stop, by the user or after an error, disposes the file sink streams too, so
+                // written data is flushed.
+                case MediaNotification.Stopped:
+                    foreach (IFileSinkFilter fileSink in this.GetFiltersByInterface<IFileSinkFilter>())
+                        if (fileSink.FileStream != null)
+                            fileSink.FileStream.Dispose();
+                    break;
                 // On completion every file sink stream is disposed so written data is flushed, and
                 // the user is told once.
                 case MediaNotification.Complete:
@@ -140,13 +147,13 @@ namespace Demo
         }
 
         /// <summary>
-        /// With file sinks present the user must choose a target first; cancelling the dialog
-        /// leaves the graph not running.
+        /// With file sinks present a stopped graph needs a target first; cancelling the dialog
+        /// leaves the graph not running. A paused graph resumes into the streams it has.
         /// </summary>
         private void Play_Click(object sender, RoutedEventArgs e)
         {
             List<IFileSinkFilter> fileSinks = this.GetFiltersByInterface<IFileSinkFilter>().ToList();
-            if (fileSinks.Count > 0)
+            if (fileSinks.Count > 0 && this.graph.State == FilterState.Stopped)
             {
                 SaveFileDialog sfd = new SaveFileDialog();
                 if (sfd.ShowDialog().GetValueOrDefault())

@@ -72,6 +72,7 @@ namespace Test
                     break;
                 case MediaNotification.EC_USERABORT:
                     fileWriter.FileStream.Close();
+                    playButton.IsEnabled = false;
                     MessageBox.Show("Done!");
                     break;
             }
@@ -84,9 +85,9 @@ namespace Test
 
         private void Pause_Click(object sender, RoutedEventArgs e)
         {
-            if (graph.State != FilterState.Stopped)
+            if (graph.State == FilterState.Running)
                 graph.PauseAsync();
-            else
+            else if (graph.State == FilterState.Paused)
                 graph.RunAsync();
         }
 
@@ -113,14 +114,16 @@ namespace Test
 
         /// <summary>
         /// Choosing the file is what enables the play button. Cancelling the dialog leaves it
-        /// disabled.
+        /// disabled. A file chosen earlier is closed; while recording the file cannot be changed.
         /// </summary>
         private void File_Click(object sender, RoutedEventArgs e)
         {
             var saveFile = new SaveFileDialog();
             saveFile.Filter = "Wave file (*.wav)|*.wav";
-            if (saveFile.ShowDialog() == true)
+            if (graph.State == FilterState.Stopped && saveFile.ShowDialog() == true)
             {
+                if (fileWriter.FileStream != null)
+                    fileWriter.FileStream.Close();
                 fileWriter.FileStream = saveFile.OpenFile();
                 playButton.IsEnabled = true;
             }

@@ -96,25 +96,27 @@ namespace Test
         }
 
         /// <summary>
-        /// Any state other than Stopped pauses; Stopped starts the graph again.
+        /// Running pauses and Paused resumes; a stopped graph is started only by Play, which opens
+        /// the target file.
         /// </summary>
         private void Pause_Click(object sender, RoutedEventArgs e)
         {
-            if (graph.State != FilterState.Stopped)
+            if (graph.State == FilterState.Running)
                 graph.PauseAsync();
-            else
+            else if (graph.State == FilterState.Paused)
                 graph.RunAsync();
         }
 
         /// <summary>
         /// The graph only runs once a target file is open, because the writer branch needs a
-        /// stream. Cancelling the dialog leaves the graph idle.
+        /// stream. Cancelling the dialog leaves the graph idle, and a graph not yet stopped keeps
+        /// the stream it writes to.
         /// </summary>
         private void Play_Click(object sender, RoutedEventArgs e)
         {
             var saveFile = new SaveFileDialog();
             saveFile.Filter = "Wave file (*.wav)|*.wav";
-            if (saveFile.ShowDialog() == true)
+            if (graph.State == FilterState.Stopped && saveFile.ShowDialog() == true)
             {
                 fileWriter.FileStream = saveFile.OpenFile();
                 graph.RunAsync();

@@ -63,7 +63,7 @@ namespace Test
         /// </summary>
         private void Pause_Click(object sender, RoutedEventArgs e)
         {
-            if (graph.State != FilterState.Stopped)
+            if (graph.State == FilterState.Running)
                 graph.PauseAsync();
             else
                 graph.RunAsync();
