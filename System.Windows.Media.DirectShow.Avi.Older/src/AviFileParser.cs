@@ -21,14 +21,14 @@ namespace System.Windows.Media.DirectShow.Avi
             reader.BaseStream.Seek(0, SeekOrigin.Begin);
             dataPosition = null;
             lastPacket = null;
-            FourCC type = (FourCC)reader.ReadInt32();
-            if ((string)type != "RIFF")
+            FourCC type = reader.ReadInt32();
+            if (type != "RIFF")
                 throw new ArgumentException("Invalid file format");
 
             int fileChunkSize = reader.ReadInt32();
-            FourCC secondType = (FourCC)reader.ReadInt32();
+            FourCC secondType = reader.ReadInt32();
 
-            if ((string)secondType != "AVI ")
+            if (secondType != "AVI ")
                 throw new ArgumentException("Invalid file format");
 
             AviFile file = new AviFile();
@@ -45,36 +45,36 @@ namespace System.Windows.Media.DirectShow.Avi
             FourCC type;
             if (!skipList)
             {
-                type = (FourCC)reader.ReadInt32();
-                if ((string)type == "JUNK")
+                type = reader.ReadInt32();
+                if (type == "JUNK")
                 {
                     ProcessJunk();
                     return false;
                 }
-                if ((string)type != "LIST")
+                if (type != "LIST")
                     throw new FormatException("Expecting LIST");
                 aviList.Add(new AviList());
             }
 
-            int aviHeaderListSize = reader.ReadInt32();
+            int listSize = reader.ReadInt32();
             long start = reader.BaseStream.Position;
 
-            while (reader.BaseStream.Position < start + aviHeaderListSize)
+            while (reader.BaseStream.Position < start + listSize)
             {
-                string aviHeaderListType = ((FourCC)reader.ReadInt32()).Value;
-                switch (aviHeaderListType)
+                string chunkType = ((FourCC)reader.ReadInt32()).Value;
+                switch (chunkType)
                 {
                     case "hdrl":
                         AviHeader aviHeader = ParseHdrl();
-                        aviList[aviList.Count - 1].Chunks.Add(new AviChunk { Name = aviHeaderListType, Value = aviHeader });
+                        aviList[aviList.Count - 1].Chunks.Add(new AviChunk { Name = chunkType, Value = aviHeader });
                         break;
                     case "odml":
-                        aviList[aviList.Count - 1].Name = aviHeaderListType;
+                        aviList[aviList.Count - 1].Name = chunkType;
                         break;
                     case "dmlh":
-                        int s = reader.ReadInt32();
-                        int sa = reader.ReadInt32();
-                        SkipBytes(s - 4);
+                        int dmlhSize = reader.ReadInt32();
+                        int frames = reader.ReadInt32();
+                        SkipBytes(dmlhSize - 4);
                         break;
                     case "strl":
                         break;
@@ -85,7 +85,7 @@ namespace System.Windows.Media.DirectShow.Avi
                             return true;
                         break;
                     case "ncdt":
-                        FourCC t = (FourCC)reader.ReadInt32();
+                        FourCC nodeType = reader.ReadInt32();
                         SkipList();
                         break;
                     case "nctg":
@@ -95,19 +95,19 @@ namespace System.Windows.Media.DirectShow.Avi
                         SkipList();
                         break;
                     case "strh":
-                        aviList[aviList.Count - 1].Name = aviHeaderListType;
+                        aviList[aviList.Count - 1].Name = chunkType;
                         AviStreamHeader header = reader.FillType<AviStreamHeader>();
-                        aviList[aviList.Count - 1].Chunks.Add(new AviChunk { Name = aviHeaderListType, Value = header });
+                        aviList[aviList.Count - 1].Chunks.Add(new AviChunk { Name = chunkType, Value = header });
                         break;
                     case "strf":
                         var format = ParseStreamFormat();
-                        aviList[aviList.Count - 1].Chunks.Add(new AviChunk { Name = aviHeaderListType, Value = format });
+                        aviList[aviList.Count - 1].Chunks.Add(new AviChunk { Name = chunkType, Value = format });
                         break;
                     case "JUNK":
                         ProcessJunk();
                         return false;
                     case "movi":
-                        aviList[aviList.Count - 1].Name = aviHeaderListType;
+                        aviList[aviList.Count - 1].Name = chunkType;
                         dataPosition = reader.BaseStream.Position;
                         break;
                     case "strd": // stream data
@@ -117,14 +117,14 @@ namespace System.Windows.Media.DirectShow.Avi
                         SkipList();
                         break;
                     case "INFO":
-                        SkipBytes(start + aviHeaderListSize - reader.BaseStream.Position);
+                        SkipBytes(start + listSize - reader.BaseStream.Position);
                         break;
                     default:
-                        if (aviHeaderListType.StartsWith("ix"))
+                        if (chunkType.StartsWith("ix"))
                         {
                             SkipBytes(reader.ReadInt32());
                         }
-                        else if (aviHeaderListType.EndsWith("wb") || aviHeaderListType.EndsWith("db") || aviHeaderListType.EndsWith("dc"))
+                        else if (chunkType.EndsWith("wb") || chunkType.EndsWith("db") || chunkType.EndsWith("dc"))
                         {
                             dataPosition = reader.BaseStream.Position - 4;
                             return true;
@@ -133,7 +133,7 @@ namespace System.Windows.Media.DirectShow.Avi
                         {
                             return true;
                         }
-                        else throw new FormatException("Unknown " + aviHeaderListType);
+                        else throw new FormatException("Unknown " + chunkType);
                         break;
                 }
             }
@@ -165,9 +165,9 @@ namespace System.Windows.Media.DirectShow.Avi
                     continue;
                 }
 
-                string data = packetHeader.Substring(2);
+                string suffix = packetHeader.Substring(2);
                 int streamIndex = Convert.ToInt32(packetHeader.Substring(0, 2));
-                switch (data)
+                switch (suffix)
                 {
                     case "wb":
                         return ProcessStreamData(streamIndex, false);
@@ -183,8 +183,7 @@ namespace System.Windows.Media.DirectShow.Avi
 
         private void SkipList()
         {
-            int size = reader.ReadInt32();
-            SkipBytes(size);
+            SkipBytes(reader.ReadInt32());
         }
 
         AviPacket ProcessStreamData(int streamIndex, bool compressed)
@@ -202,8 +201,7 @@ namespace System.Windows.Media.DirectShow.Avi
 
         private void ProcessJunk()
         {
-            int size = reader.ReadInt32();
-            SkipBytes(size);
+            SkipBytes(reader.ReadInt32());
         }
 
         void SkipBytes(long skip)
@@ -220,8 +218,7 @@ namespace System.Windows.Media.DirectShow.Avi
             }
             else if (chunkSize == 18) // compressed audio
             {
-                WaveFormatExtensible format = reader.FillType<WaveFormatExtensible>(chunkSize);
-                return format;
+                return reader.FillType<WaveFormatExtensible>(chunkSize);
             }
             else if (chunkSize == 30)
             {
@@ -241,13 +238,11 @@ namespace System.Windows.Media.DirectShow.Avi
 
         AviHeader ParseHdrl()
         {
-            FourCC avihType = (FourCC)reader.ReadInt32();
-            if ((string)avihType != "avih")
+            FourCC avihType = reader.ReadInt32();
+            if (avihType != "avih")
                 throw new FormatException("Expecting avih");
 
-            AviHeader header = reader.FillType<AviHeader>();
-
-            return header;
+            return reader.FillType<AviHeader>();
         }
     }
 }

@@ -71,7 +71,7 @@ namespace System.Windows.Media.DirectShow.Avi
 
                 IPin pin = null;
 
-                switch ((string)header.Type)
+                switch (header.Type)
                 {
                     case "vids":
                         mediaType.MajorType = MediaMajorTypes.Video;
@@ -79,7 +79,7 @@ namespace System.Windows.Media.DirectShow.Avi
                         {
                             case "ARGB":
                             case "DIB":
-                                mediaType.FourCC = (FourCC)"RGBA";
+                                mediaType.FourCC = "RGBA";
                                 mediaType.SubType = MediaSubTypes.ARGB;
                                 break;
                             case "\0\0\0\0":
@@ -97,14 +97,14 @@ namespace System.Windows.Media.DirectShow.Avi
                         {
                             case "\0\0\0\0":
                             case "PCM":
-                                mediaType.FourCC = (FourCC)"PCM";
+                                mediaType.FourCC = "PCM";
                                 mediaType.SubType = MediaSubTypes.PCM;
                                 break;
                             default:
                                 if (mediaType.Format is WaveFormatExtensible && ((WaveFormatExtensible)mediaType.Format).FormatTag == 0x1)
                                 {
                                     mediaType.SubType = MediaSubTypes.PCM;
-                                    mediaType.FourCC = (FourCC)"PCM";
+                                    mediaType.FourCC = "PCM";
                                 }
                                 else
                                     mediaType.SubType = MediaSubTypes.Unknown;
@@ -120,12 +120,12 @@ namespace System.Windows.Media.DirectShow.Avi
             }
         }
 
-        private static void ParseRGB(AMMediaType m, BitmapInfoHeader format)
+        private static void ParseRGB(AMMediaType mediaType, BitmapInfoHeader format)
         {
             if (format.BitCount == 24)
             {
-                m.FourCC = (FourCC)"RGB24";
-                m.SubType = MediaSubTypes.RGB24;
+                mediaType.FourCC = "RGB24";
+                mediaType.SubType = MediaSubTypes.RGB24;
             }
         }
 

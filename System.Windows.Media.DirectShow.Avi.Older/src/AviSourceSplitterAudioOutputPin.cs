@@ -25,10 +25,8 @@ namespace System.Windows.Media.DirectShow.Avi
         {
             if (_mediaTypes[0].SubType == MediaSubTypes.PCM)
             {
-                TimeSpan start = TimeSpan.FromSeconds((double)sample.StartMediaTime / format.AverageBytesPerSecond);
-                TimeSpan end = TimeSpan.FromSeconds((double)sample.EndMediaTime / format.AverageBytesPerSecond);
-                sample.StartTime = start;
-                sample.EndTime = end;
+                sample.StartTime = TimeSpan.FromSeconds((double)sample.StartMediaTime / format.AverageBytesPerSecond);
+                sample.EndTime = TimeSpan.FromSeconds((double)sample.EndMediaTime / format.AverageBytesPerSecond);
             }
 
             sample.MediaType = _mediaTypes[0];

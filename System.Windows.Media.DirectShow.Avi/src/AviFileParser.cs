@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using Format = System.Windows.Media.DirectShow.FourCC;
 
 namespace System.Windows.Media.DirectShow.Avi
 {
@@ -26,23 +25,23 @@ namespace System.Windows.Media.DirectShow.Avi
             reader.BaseStream.Seek(0, SeekOrigin.Begin);
             dataPosition = null;
             lastPacket = null;
-            Format fCC = reader.ReadInt32();
-            if ("RIFF" != fCC)
+            FourCC fourCC = reader.ReadInt32();
+            if ("RIFF" != fourCC)
                 throw new ArgumentException("Invalid file format");
             // The RIFF size is read and ignored, so a truncated or padded file is not rejected
             // here.
             reader.ReadInt32();
 
-            fCC = reader.ReadInt32();
-            if ("AVI " != fCC)
+            fourCC = reader.ReadInt32();
+            if ("AVI " != fourCC)
                 throw new ArgumentException("Invalid file format");
 
-            var ret = new AviFile();
+            var file = new AviFile();
             // The top-level lists are read in turn until the packet data is reached.
-            while (!this.ParseList(ret.Lists, false) && !dataPosition.HasValue)
+            while (!this.ParseList(file.Lists, false) && !dataPosition.HasValue)
             {
             }
-            return ret;
+            return file;
         }
 
         /// <summary>
@@ -54,7 +53,7 @@ namespace System.Windows.Media.DirectShow.Avi
         {
             if (!skipList)
             {
-                Format fourCC = reader.ReadInt32();
+                FourCC fourCC = reader.ReadInt32();
                 if (fourCC == "JUNK")
                 {
                     ProcessJunk();
@@ -65,11 +64,11 @@ namespace System.Windows.Media.DirectShow.Avi
                 aviList.Add(new AviList());
             }
             // The list ends at its size, so the list that follows is its sibling.
-            int size = (int)reader.ReadInt32();
+            int size = reader.ReadInt32();
             long startPosition = reader.BaseStream.Position;
             while (reader.BaseStream.Position < startPosition + size)
             {
-                string chunk = ((Format)reader.ReadInt32()).Value;
+                string chunk = ((FourCC)reader.ReadInt32()).Value;
                 switch (chunk)
                 {
                     case "hdrl":
@@ -80,18 +79,18 @@ namespace System.Windows.Media.DirectShow.Avi
                         aviList[aviList.Count - 1].Name = chunk;
                         break;
                     case "dmlh":
-                        var dmlhsize = reader.ReadInt32();
+                        var dmlhSize = reader.ReadInt32();
                         var frames = reader.ReadInt32();
                         // dmlh size counts the frame count just read, so 4 is taken off; a size of
                         // 248 skips 244 bytes.
-                        this.SkipBytes((dmlhsize - 4));
+                        this.SkipBytes(dmlhSize - 4);
                         break;
                     case "strl":
                         break;
                     case "LIST":
-                        var nlist = aviList[aviList.Count - 1];
-                        nlist.Lists.Add(new AviList());
-                        if (ParseList(nlist.Lists, true))
+                        var list = aviList[aviList.Count - 1];
+                        list.Lists.Add(new AviList());
+                        if (ParseList(list.Lists, true))
                             return true;
                         break;
                     case "ncdt": //node information for node management
@@ -106,8 +105,8 @@ namespace System.Windows.Media.DirectShow.Avi
                         break;
                     case "strh":
                         aviList[aviList.Count - 1].Name = chunk;
-                        var header2 = reader.FillType<AviStreamHeader>();
-                        aviList[aviList.Count - 1].Chunks.Add(new AviChunk() { Name = chunk, Value = header2 });
+                        var streamHeader = reader.FillType<AviStreamHeader>();
+                        aviList[aviList.Count - 1].Chunks.Add(new AviChunk() { Name = chunk, Value = streamHeader });
                         break;
                     case "strf":
                         var format = this.ParseStreamFormat();
@@ -176,15 +175,15 @@ namespace System.Windows.Media.DirectShow.Avi
             {
                 reader.BaseStream.Seek(lastPacket.EndOffset, SeekOrigin.Begin);
             }
-            string packetHeader = ((Format)reader.ReadInt32()).Value;
+            string packetHeader = ((FourCC)reader.ReadInt32()).Value;
             // Chunks of no stream (padding, index) are passed over, and the packets of a record
             // list are read as they come.
             while (packetHeader != "idx1" && !char.IsDigit(packetHeader[0]))
             {
                 int chunkSize = reader.ReadInt32();
-                if (packetHeader != "LIST" || ((Format)reader.ReadInt32()) != "rec ")
+                if (packetHeader != "LIST" || ((FourCC)reader.ReadInt32()) != "rec ")
                     this.SkipBytes(packetHeader == "LIST" ? chunkSize - 4 : chunkSize + chunkSize % 2);
-                packetHeader = ((Format)reader.ReadInt32()).Value;
+                packetHeader = ((FourCC)reader.ReadInt32()).Value;
             }
             // The "idx1" index follows the packets, so null here means end of data.
             if (packetHeader == "idx1")
@@ -208,8 +207,7 @@ namespace System.Windows.Media.DirectShow.Avi
 
         private void SkipList()
         {
-            int skip = reader.ReadInt32();
-            SkipBytes(skip);
+            SkipBytes(reader.ReadInt32());
         }
 
         /// <summary>
@@ -223,18 +221,17 @@ namespace System.Windows.Media.DirectShow.Avi
             int dataSize = reader.ReadInt32();
             if (dataSize < 0)
                 throw new FormatException("Invalid packet size");
-            long packetSize = packetOffset + dataSize + 4;
-            if (packetSize % 2 != 0)
-                packetSize += 1;
+            long packetEnd = packetOffset + dataSize + 4;
+            if (packetEnd % 2 != 0)
+                packetEnd += 1;
 
-            lastPacket = new AviPacket(reader.BaseStream, packetOffset, packetSize, index);
+            lastPacket = new AviPacket(reader.BaseStream, packetOffset, packetEnd, index);
             return lastPacket;
         }
 
         private void ProcessJunk()
         {
-            int size = reader.ReadInt32();
-            SkipBytes(size);
+            SkipBytes(reader.ReadInt32());
         }
 
         private void SkipBytes(long skip)
@@ -255,21 +252,19 @@ namespace System.Windows.Media.DirectShow.Avi
             int size = reader.ReadInt32();
             if (size == 16)
             {
-                var walked = reader.FillType<WaveFormatExtensible>(size);
-                return walked;
+                return reader.FillType<WaveFormatExtensible>(size);
             }
             else if (size == 18)
             {
-                var walked = reader.FillType<WaveFormatExtensible>(size);
-                return walked;
+                return reader.FillType<WaveFormatExtensible>(size);
             }
             else if (size == 30)
             {
-                var walked = reader.FillType<WaveFormatExtensible>(size);
+                var format = reader.FillType<WaveFormatExtensible>(size);
                 // Only the 18 bytes of the structure are read here; the 12 extra bytes of this
                 // 30-byte layout are passed over to stay aligned.
                 SkipBytes(12);  //12 extra bytes
-                return walked;
+                return format;
             }
             else if (size >= 40)
             {
@@ -282,11 +277,10 @@ namespace System.Windows.Media.DirectShow.Avi
 
         private AviHeader ParseHdrl()
         {
-            FourCC fCC = reader.ReadInt32();
-            if (fCC != "avih")
+            FourCC fourCC = reader.ReadInt32();
+            if (fourCC != "avih")
                 throw new FormatException("Expecting avih");
-            var header = reader.FillType<AviHeader>();
-            return header;
+            return reader.FillType<AviHeader>();
         }
     }
 

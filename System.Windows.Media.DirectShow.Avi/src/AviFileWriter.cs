@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using Format = System.Windows.Media.DirectShow.FourCC;
 
 namespace System.Windows.Media.DirectShow.Avi
 {
@@ -22,10 +21,10 @@ namespace System.Windows.Media.DirectShow.Avi
         public void Write(AviFile file)
         {
             long start = writer.BaseStream.Position;
-            writer.Write((int)(Format)"RIFF");
+            writer.Write((int)(FourCC)"RIFF");
             // The size is filled in once the lists are written.
             writer.Write(0);
-            writer.Write((int)(Format)"AVI");
+            writer.Write((int)(FourCC)"AVI");
             this.WriteLists(file.Lists);
             long end = writer.BaseStream.Position;
             writer.Seek((int)start + 4, SeekOrigin.Begin);
@@ -37,7 +36,7 @@ namespace System.Windows.Media.DirectShow.Avi
         {
             foreach (var l in list)
             {
-                writer.Write((int)(Format)"LIST");
+                writer.Write((int)(FourCC)"LIST");
                 writer.Write(0);
             }
         }

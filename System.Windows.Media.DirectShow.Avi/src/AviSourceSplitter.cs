@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Media.DirectShow.Filters;
-using Format = System.Windows.Media.DirectShow.FourCC;
 
 namespace System.Windows.Media.DirectShow.Avi
 {
@@ -39,13 +38,13 @@ namespace System.Windows.Media.DirectShow.Avi
                 // packets for streams with no pin are dropped.
                 if (packet.StreamIndex < 0 || packet.StreamIndex >= Pins.Count)
                     continue;
-                var p = (BaseOutputPin)Pins[packet.StreamIndex];
-                if (p.ConnectedPin != null)
+                var pin = (BaseOutputPin)Pins[packet.StreamIndex];
+                if (pin.ConnectedPin != null)
                 {
                     // StartOffset points at the size field: the payload follows it and is as long
                     // as it says, so neither the size field nor a pad byte is delivered.
                     packet.Stream.Seek(packet.StartOffset, SeekOrigin.Begin);
-                    p.ProcessStream(packet.Stream, packet.StartOffset + 4, new BinaryReader(packet.Stream).ReadInt32());
+                    pin.ProcessStream(packet.Stream, packet.StartOffset + 4, new BinaryReader(packet.Stream).ReadInt32());
                 }
             }
             if (State != FilterState.Stopped)
@@ -63,7 +62,7 @@ namespace System.Windows.Media.DirectShow.Avi
             base.OnStreamAvailable(stream);
 
             this.parser = new AviFileParser(new BinaryReader(stream));
-            var fil = this.parser.Parse();
+            var file = this.parser.Parse();
 
             // Old pins are disconnected and cleared before new ones are built, so a new stream
             // never keeps links to pins of the previous file.
@@ -72,7 +71,7 @@ namespace System.Windows.Media.DirectShow.Avi
 
             // Chunks are flattened across all nested lists so a stream header and its format sit
             // next to each other.
-            IList<AviChunk> chunks = fil.Lists.ToFlat(p => p.Lists).SelectMany(c => c.Chunks).ToList();
+            IList<AviChunk> chunks = file.Lists.ToFlat(p => p.Lists).SelectMany(c => c.Chunks).ToList();
             for (int x = 0; x < chunks.Count; x++)
             {
                 this.ParseChunk(chunks, x);
@@ -88,23 +87,23 @@ namespace System.Windows.Media.DirectShow.Avi
             var chunk = chunks[x];
             if (chunk.Value is AviStreamHeader)
             {
-                var stream = ((AviStreamHeader)chunk.Value);
+                var header = (AviStreamHeader)chunk.Value;
                 var format = x + 1 < chunks.Count ? chunks[x + 1].Value as IMediaTypeFormat : null;
 
                 if (format == null)
                     throw new InvalidOperationException("Unknown AVI header format");
 
                 AMMediaType type = new AMMediaType();
-                type.FourCC = stream.Handler;
+                type.FourCC = header.Handler;
                 type.Format = format;
-                type.SampleSize = stream.SampleSize;
+                type.SampleSize = header.SampleSize;
 
                 IPin pin = null;
-                switch (stream.Type)
+                switch (header.Type)
                 {
                     case "vids":
                         type.MajorType = MediaMajorTypes.Video;
-                        switch (((string)stream.Handler).ToUpper().Trim())
+                        switch (((string)header.Handler).ToUpper().Trim())
                         {
                             case "ARGB":
                             case "DIB":
@@ -125,7 +124,7 @@ namespace System.Windows.Media.DirectShow.Avi
                         break;
                     case "auds":
                         type.MajorType = MediaMajorTypes.Audio;
-                        switch (((string)stream.Handler).ToUpper().Trim())
+                        switch (((string)header.Handler).ToUpper().Trim())
                         {
                             case "\0\0\0\0":
                             case "PCM":
