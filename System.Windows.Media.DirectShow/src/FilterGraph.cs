@@ -50,21 +50,21 @@ namespace System.Windows.Media.DirectShow
         /// default(TValue) when none does, for example 0.0 for Volume or TimeSpan.Zero for
         /// Duration.
         /// </summary>
-        TValue GetFirstFilterValue<TFilter, TValue>(Func<TFilter, TValue> filter)
+        TValue GetFirstFilterValue<TFilter, TValue>(Func<TFilter, TValue> getValue)
         {
-            foreach (IBaseFilter temp in _filters.Values)
+            foreach (IBaseFilter filter in _filters.Values)
             {
-                if (temp is TFilter)
+                if (filter is TFilter)
                 {
                     try
                     {
-                        return filter((TFilter)temp);
+                        return getValue((TFilter)filter);
                     }
                     catch (Exception ex)
                     {
                         // Wraps the failure with the offending filter so the caller can tell which
                         // filter threw.
-                        throw new DirectShowFilterException("Error calling the filter", temp, ex);
+                        throw new DirectShowFilterException("Error calling the filter", filter, ex);
                     }
                 }
             }
@@ -321,7 +321,7 @@ namespace System.Windows.Media.DirectShow
 
         #endregion
 
-        #region IMediaPosition implentation
+        #region IMediaPosition implementation
 
         public TimeSpan Duration
         {

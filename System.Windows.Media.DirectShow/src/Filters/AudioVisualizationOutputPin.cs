@@ -46,11 +46,8 @@ namespace System.Windows.Media.DirectShow.Filters
         {
             // Byte offsets become seconds: for example, 88200 bytes at 176400 bytes per second
             // gives 0.5 s. The format must already be set by ProcessSample.
-            TimeSpan start = TimeSpan.FromSeconds((double)sample.StartMediaTime / (double)format.AverageBytesPerSecond);
-            TimeSpan end = TimeSpan.FromSeconds((double)sample.EndMediaTime / (double)format.AverageBytesPerSecond);
-
-            sample.StartTime = start;
-            sample.EndTime = end;
+            sample.StartTime = TimeSpan.FromSeconds((double)sample.StartMediaTime / format.AverageBytesPerSecond);
+            sample.EndTime = TimeSpan.FromSeconds((double)sample.EndMediaTime / format.AverageBytesPerSecond);
             sample.MediaType = _mediaTypes[0];
 
             base.DeliverAsync(sample);

@@ -187,18 +187,16 @@ namespace System.Windows.Media.DirectShow.Filters
             if (e is ThreadAbortException)
                 return;
 
-            DirectShowFilterException directShowException = new DirectShowFilterException(
-                        message,
-                        this,
-                        e);
-
             if (this.Graph is IMediaEvent)
             {
                 ((IMediaEvent)this.Graph).NotifyEvent(new ErrorEventArgs(this, e));
             }
             else
             {
-                throw directShowException;
+                throw new DirectShowFilterException(
+                        message,
+                        this,
+                        e);
             }
         }
     }

@@ -164,16 +164,14 @@ namespace System.Windows.Media.DirectShow.Filters
             //set the connected pin
             this.ConnectedPin = receivePin;
 
-            AMMediaType useMediaType = mediaType;
             // With no type given, the first listed media type is used. First throws when the list
             // is empty.
             if (mediaType == null)
             {
                 //choose the first valid mediaType
-                useMediaType = this.MediaTypes.First();
-                mediaType = useMediaType;
+                mediaType = this.MediaTypes.First();
             }
-            this.ConnectedMediaType = useMediaType;
+            this.ConnectedMediaType = mediaType;
 
             // A refusal by the input pin leaves this pin unconnected again.
             try
@@ -200,8 +198,7 @@ namespace System.Windows.Media.DirectShow.Filters
 
         protected virtual IMemAllocator InitAllocator()
         {
-            IMemAllocator allocator = new MemAllocator(); //use the default direct show implementation
-            return allocator;
+            return new MemAllocator(); //use the default direct show implementation
         }
 
         protected virtual void DecideBufferSize(IMemAllocator allocator, AllocatorProperties ap)

@@ -14,7 +14,7 @@ namespace System.Windows.Media.DirectShow.Filters
         /// <summary>
         /// Only the initial queue capacity; ReceiveMediaSample never caps the queue.
         /// </summary>
-        const int maxBuffer = 15;
+        const int initialQueueCapacity = 15;
         AudioRendererPin _audioRenderPin;
         VideoRendererPin _videoRenderPin;
 
@@ -112,7 +112,7 @@ namespace System.Windows.Media.DirectShow.Filters
         /// Queued samples are held with AddRef and released once dequeued, or when Stop clears
         /// them.
         /// </summary>
-        Queue<IMediaSample> samples = new Queue<IMediaSample>(maxBuffer);
+        Queue<IMediaSample> samples = new Queue<IMediaSample>(initialQueueCapacity);
         IMediaSample lastSample;
         MediaStreamDescription audioStreamDescription;
         MediaStreamDescription videoStreamDescription;

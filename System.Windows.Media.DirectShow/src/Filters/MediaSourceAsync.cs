@@ -165,19 +165,16 @@ namespace System.Windows.Media.DirectShow.Filters
 
         private void HandleException(Exception e)
         {
-
-            DirectShowFilterException directShowException = new DirectShowFilterException(
-                       "Error reading stream",
-                       this,
-                       e);
-
             if (this.Graph is IMediaEvent)
             {
                 ((IMediaEvent)this.Graph).NotifyEvent(new ErrorEventArgs(this, e));
             }
             else
             {
-                throw directShowException;
+                throw new DirectShowFilterException(
+                       "Error reading stream",
+                       this,
+                       e);
             }
         }
 

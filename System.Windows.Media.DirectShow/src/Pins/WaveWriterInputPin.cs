@@ -42,7 +42,7 @@ namespace System.Windows.Media.DirectShow.Pins
             {
                 dataSize = 0;
                 finished = false;
-                output.ProcessStream(new MemoryStream(Header()), 0, 44);
+                output.ProcessStream(new MemoryStream(Header()), 0, WaveSourceParser.HeaderSize);
             }
         }
 
