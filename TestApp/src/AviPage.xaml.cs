@@ -34,12 +34,12 @@ namespace Test
                 var sb = new StringBuilder();
                 foreach (var pin in sourceFilter.Pins)
                 {
-                    var subYpe = pin.MediaTypes.First().FourCC;
+                    var fourCC = pin.MediaTypes.First().FourCC;
                     sb.AppendFormat("MajorType: {0}\r\n", pin.MediaTypes.First().MajorType);
                     sb.AppendFormat("SubType: {0}\r\n", pin.MediaTypes.First().SubType);
                     // An all-zero FourCC is left out of the report.
-                    if (subYpe != "\0\0\0\0")
-                        sb.AppendFormat("FourCC: {0}\r\n", subYpe);
+                    if (fourCC != "\0\0\0\0")
+                        sb.AppendFormat("FourCC: {0}\r\n", fourCC);
                     sb.AppendLine("==========================================");
                 }
                 MessageBox.Show(sb.ToString());

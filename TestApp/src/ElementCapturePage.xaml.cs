@@ -33,14 +33,14 @@ namespace Test
 
             video.Child = render.UIElement;
 
-            this.Loaded += new RoutedEventHandler(CapturePage_Loaded);
+            this.Loaded += new RoutedEventHandler(ElementCapturePage_Loaded);
         }
 
         /// <summary>
         /// The text box must be laid out before capture so its rendered size is known. The 12 is
         /// passed through to SetElement unchanged.
         /// </summary>
-        void CapturePage_Loaded(object sender, RoutedEventArgs e)
+        void ElementCapturePage_Loaded(object sender, RoutedEventArgs e)
         {
             text.UpdateLayout();
             sourceFilter.SetElement(text, 12);
